@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class GameInitializer : MonoBehaviour
+{
+    [SerializeField]
+    private void Awake()
+    {
+        CardDataUtility.Initialize();
+        GameManager.Initialize();
+    }
+}

@@ -1,0 +1,8 @@
+using System.Xml.Serialization;
+
+namespace MINELIX.Tragic.Model
+{
+    internal class Enumerations
+    {
+    }
+}

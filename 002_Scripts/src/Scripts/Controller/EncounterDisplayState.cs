@@ -1,0 +1,9 @@
+namespace MINELIX.Tragic.Controller
+{
+    public enum EncounterDisplayState
+    {
+        Hidden,
+        Full,
+        Collapsed,
+    }
+}

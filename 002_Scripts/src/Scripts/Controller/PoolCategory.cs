@@ -1,0 +1,11 @@
+namespace MINELIX.Tragic.Controller
+{
+    public enum PoolCatgeory
+    {
+        Health,
+        EffectCard,
+        AttackCard,
+        Item,
+        MaxHitPoints
+    }
+}

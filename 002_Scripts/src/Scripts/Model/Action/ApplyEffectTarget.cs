@@ -1,0 +1,11 @@
+namespace MINELIX.Tragic.Model.Action
+{
+    public enum ApplyEffectTarget
+    {
+        Self,
+        Opponent,
+        Ally,
+        AllAllies,
+    }
+
+}

@@ -1,0 +1,9 @@
+namespace MINELIX.Tragic.Model.Action
+{
+    public enum HealMode
+    {
+        LowestHealth,
+        BiggestDrop,
+        Random,
+    }
+}

@@ -1,0 +1,7 @@
+namespace MINELIX.Tragic.Model.Action
+{
+    public interface IRepeatableAction : ICharacterAction
+    {
+        int Repeat { get; set; }
+    }
+}

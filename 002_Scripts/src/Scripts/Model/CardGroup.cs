@@ -1,0 +1,9 @@
+namespace MINELIX.Tragic.Model
+{
+    public enum CardGroup
+    {
+        Starter,
+        Standard,
+        Restricted,
+    }
+}

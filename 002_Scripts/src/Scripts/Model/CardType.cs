@@ -1,0 +1,10 @@
+namespace MINELIX.Tragic.Model
+{
+    public enum CardType
+    {
+        Attack,
+        Effect,
+        Charm,
+        Curse,
+    }
+}

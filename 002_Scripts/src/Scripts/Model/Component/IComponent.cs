@@ -1,0 +1,7 @@
+namespace MINELIX.Tragic.Model.Component
+{
+    public interface IComponent
+    {
+        IComponent MakeCopy();
+    }
+}

@@ -1,0 +1,7 @@
+namespace MINELIX.Tragic.Model.Component
+{
+    internal interface IEffectDescriptionModifier : IComponent
+    {
+        string ModifyEffectDescription(string source);
+    }
+}

@@ -1,0 +1,9 @@
+namespace MINELIX.Tragic.Model.Component
+{
+    public enum ModularReset
+    {
+        Never,
+        StartOfMatch,
+        StartOfRound
+    }
+}

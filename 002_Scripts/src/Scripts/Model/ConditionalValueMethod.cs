@@ -1,0 +1,31 @@
+namespace MINELIX.Tragic.Model
+{
+    public enum ConditionalValueMethod
+    {
+        None,
+        AttacksPlayedThisTurn,
+        EffectsPlayedThisTurn,
+        HandSize,
+        DamageDone,
+        DeckSize,
+        DiscardPileSize,
+        DrawPileSize,
+        DestroyedPileSize,
+        AttacksInDeck,
+        AttacksInHand,
+        EffectsInDeck,
+        EffectsInHand,
+        CursesInDeck,
+        CursesInHand,
+        WeaponsInHand,
+        ArmorInHand,
+        ArcaneDefense,
+        PhysicalDefense,
+        PlayerArcaneDefense,
+        PlayerPhysicalDefense,
+        TotalDamage,
+        HitPoints,
+        Energy,
+        EnemyCount,
+    }
+}

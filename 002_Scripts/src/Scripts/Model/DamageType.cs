@@ -1,0 +1,10 @@
+namespace MINELIX.Tragic.Model
+{
+    public enum DamageType
+    {
+        Physical,
+        Arcane,
+        Both,
+        None,
+    }
+}

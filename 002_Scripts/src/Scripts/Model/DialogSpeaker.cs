@@ -1,0 +1,11 @@
+namespace MINELIX.Tragic.Model
+{
+    public enum DialogSpeaker
+    {
+        BrotherInGame,
+        SisterInGame,
+        BrotherOutOfGame,
+        SisterOutOfGame,
+        Tutorial
+    }
+}

@@ -1,0 +1,11 @@
+namespace MINELIX.Tragic.Model
+{
+    public enum DungeonSection
+    {
+        None,
+        First,
+        Second,
+        Third,
+        FinalBoss
+    }
+}

@@ -1,0 +1,9 @@
+namespace MINELIX.Tragic.Model.Effect
+{
+    public enum EffectDestructionType
+    {
+        Custom,
+        EndOfMatch,
+        EndOfTurn
+    }
+}

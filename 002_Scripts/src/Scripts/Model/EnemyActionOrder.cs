@@ -1,0 +1,10 @@
+using System;
+
+namespace MINELIX.Tragic.Model
+{
+    public enum EnemyActionOrder
+    {
+        Random,
+        Sequential,
+    }
+}

@@ -1,0 +1,10 @@
+namespace MINELIX.Tragic.Model
+{
+    public enum EnemyEncounterPhase
+    {
+        NotStarted,
+        PlayerTurn,
+        EnemyTurn,
+        Completed
+    }
+}

@@ -1,0 +1,10 @@
+namespace MINELIX.Tragic.Model.Events
+{
+    public enum CardinalDirection
+    {
+        North,
+        South,
+        East,
+        West
+    }
+}

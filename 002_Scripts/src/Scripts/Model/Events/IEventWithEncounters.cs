@@ -1,0 +1,7 @@
+namespace MINELIX.Tragic.Model.Events
+{
+    public interface IEventWithEncounters : IStoryEvent, IGameEvent
+    {
+        GameEventResult HandleEncounterWin();
+    }
+}

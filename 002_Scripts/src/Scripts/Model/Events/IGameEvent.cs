@@ -1,0 +1,9 @@
+namespace MINELIX.Tragic.Model.Events
+{
+    public interface IGameEvent
+    {
+        GameEventResult StartEvent();
+
+        GameEventResult HandleDialogChoiceMade(string linkID, DialogEntry responseEntry);
+    }
+}

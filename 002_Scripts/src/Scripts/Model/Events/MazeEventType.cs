@@ -1,0 +1,14 @@
+namespace MINELIX.Tragic.Model.Events
+{
+    public enum MazeEventType
+    {
+        Fight,
+        BossFight,
+        HealthLoss,
+        HealthGain,
+        EssenceLoss,
+        EssenceGain,
+        Repellent,
+        Accessory
+    }
+}

@@ -1,0 +1,10 @@
+namespace MINELIX.Tragic.Model
+{
+    public enum GameplayMode
+    {
+        Story,
+        Casual,
+        Rogue,
+        Hard
+    }
+}

@@ -1,0 +1,10 @@
+namespace MINELIX.Tragic.Model
+{
+    public enum HighlightType
+    {
+        None,
+        Buff,
+        Attack,
+        Curse,
+    }
+}

@@ -1,0 +1,10 @@
+namespace MINELIX.Tragic.Model
+{
+    public enum MainGamePhase
+    {
+        NotStarted,
+        InDialog,
+        InTutorial,
+        InEnemyEncounter
+    }
+}

@@ -1,0 +1,10 @@
+namespace MINELIX.Tragic.Model
+{
+    public enum TargetType
+    {
+        SingleOpponent,
+        AllOpponents,
+        Self,
+        NoTarget
+    }
+}
