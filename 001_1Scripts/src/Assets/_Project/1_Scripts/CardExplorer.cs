@@ -169,7 +169,7 @@ public class CardExplorer : MonoBehaviour
         {
             if(cardPositions[i] == this.gameObject)
             {
-                return cardPositions.IndexOf(cardPositions[i]);
+                return cardPositions.IndexOf(cardPositions[i]) + 1; //positions count from 1, 0 is none
             }
         }
 
