@@ -86,7 +86,7 @@ namespace MINELIX.Tragic.Model
                     this.DamageTrackers[enemy] = new AttackResultDamage(enemy);
                 }
             }
-            else
+            else if (target != null)
             {
                 this.DamageTrackers[target] = new AttackResultDamage(target);
             }

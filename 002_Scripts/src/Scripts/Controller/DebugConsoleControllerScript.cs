@@ -302,16 +302,16 @@ namespace MINELIX.Tragic.Controller
 
                 if (loc == DebugStartLocation.Dungeon1)
                 {
-                    game_controller.StartDungeon1();
+                    game_controller.StartDungeon1(false);
                 }
                 else if (loc == DebugStartLocation.Encounter)
                 {
-                    game_controller.StartDungeon1();
+                    game_controller.StartDungeon1(false);
                     StartCoroutine(game_controller.StartEncounterForCurrentLocation());
                 }
                 else if(loc == DebugStartLocation.FirstPool)
                 {
-                    game_controller.StartDungeon1();
+                    game_controller.StartDungeon1(false);
                     GameData.GetInstance().CurrentLocation.SectionIndex = 3;
                     game_controller.dialogController.ShowDialogEntry("Dungeon_FirstPool");
                 }
@@ -850,7 +850,7 @@ namespace MINELIX.Tragic.Controller
             CombatManager combatManager = new CombatManager(game_data);
             if (isDiscard)
             {
-                combatManager.DiscardCard(game_data.CurrentEnemyEncounter, card, PlayerInitiated: true);
+                combatManager.DiscardCard(game_data.CurrentEnemyEncounter, card, triggerOnDiscard: true);
             }
             else
             {
@@ -877,7 +877,7 @@ namespace MINELIX.Tragic.Controller
                 gameData.ID = parameters[1];
             }
 
-            gameController.SaveGame();
+            gameController.SaveGame(false);
             Debug.Log($"Game saved with ID {gameData.ID}");
         }
 
@@ -896,7 +896,7 @@ namespace MINELIX.Tragic.Controller
             }
 
             Debug.Log($"Loading game with ID {gameData.ID}");
-            StartCoroutine(gameController.LoadGame());
+            StartCoroutine(gameController.LoadGame(false));
         }
 
         /// <summary>

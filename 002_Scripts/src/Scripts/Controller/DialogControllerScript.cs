@@ -661,7 +661,7 @@ namespace MINELIX.Tragic.Controller
                     }
                     break;
                 default:
-                    if (triggeredEvent.Trigger == ComponentTrigger.None)
+                    if (triggeredEvent.Trigger == ComponentTrigger.Use)
                     {
                         return;
                     }
@@ -764,7 +764,7 @@ namespace MINELIX.Tragic.Controller
             }
             else if (actionID == "EnterFinalBoss")
             {
-                StartCoroutine(gameController.StartEncounterForCurrentLocation(ignoreDownTime: true));
+                StartCoroutine(gameController.StartEncounterForCurrentLocation(isBoss: true));
             }
             else if (actionID == "Advance" || actionID == "Leave")
             {
@@ -777,19 +777,19 @@ namespace MINELIX.Tragic.Controller
             }
             else if (actionID == "RestoreLatest")
             {
-                StartCoroutine(gameController.LoadGame(fastLoad: true));
+                StartCoroutine(gameController.LoadGame(withPerks: true));
             }
             else if (actionID == "RestoreChapter1")
             {
-                StartCoroutine(gameController.LoadGame(GameChapter.Chapter1, fastLoad: true));
+                StartCoroutine(gameController.LoadGame(GameChapter.Chapter1, withPerks: true));
             }
             else if (actionID == "RestoreChapter2")
             {
-                StartCoroutine(gameController.LoadGame(GameChapter.Chapter2, fastLoad: true));
+                StartCoroutine(gameController.LoadGame(GameChapter.Chapter2, withPerks: true));
             }
             else if (actionID == "RestoreChapter3")
             {
-                StartCoroutine(gameController.LoadGame(GameChapter.Chapter3, fastLoad: true));
+                StartCoroutine(gameController.LoadGame(GameChapter.Chapter3, withPerks: true));
             }
             else if (actionID == "EndGame")
             {
@@ -883,7 +883,7 @@ namespace MINELIX.Tragic.Controller
                 StartCoroutine(gameController.encounterController.CollapseEncounterUI());
 
                 // Dev only option
-                if (gameData.Mode != GameMode.Normal)
+                if (gameData.Mode != GameplayMode.Story)
                 {
                     entry.AddChoice("SkipToEnd", "Let's skip ahead a bit");
                 }

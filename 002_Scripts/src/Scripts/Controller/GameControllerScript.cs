@@ -688,7 +688,7 @@ namespace MINELIX.Tragic.Controller
             }
 
             Data.PlayerCardPool.Clear();
-            IEnumerable<PlayerCard> cards = ConfigIO.ReadCardConfig();
+            IEnumerable<PlayerCard> cards = ConfigIO.ReadCardConfig().Cast<PlayerCard>();
             foreach (PlayerCard c in cards)
             {
                 Data.PlayerCardPool[c.ID] = c;

@@ -11,6 +11,7 @@ namespace MINELIX.Tragic.Model.Component
     public class DirectDamage : ICardPlayable, IUseableComponent, IDamageTypeComponent, IAmountComponent, IRepeatableComponent, IEffectDescriptionModifier, IDamageTypeReversable
     {
         private Encounter.Attacks attackUtils;
+        private GameData attackUtilsData;
 
         /// <summary>
         /// Gets or sets the trigger condition for this component.
@@ -74,9 +75,10 @@ namespace MINELIX.Tragic.Model.Component
         {
             get
             {
-                if(this.attackUtils == null)
+                if(this.attackUtils == null || this.attackUtilsData != GameData.GetInstance())
                 {
-                    this.attackUtils = new Encounter.Attacks(GameData.GetInstance());
+                    this.attackUtilsData = GameData.GetInstance();
+                    this.attackUtils = new Encounter.Attacks(this.attackUtilsData);
                 }
 
                 return this.attackUtils;

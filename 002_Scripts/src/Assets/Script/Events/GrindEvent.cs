@@ -7,7 +7,7 @@ namespace MINELIX.Tragic.Model.Events
     /// <summary>
     /// A grindstone that yields minerals from some of the rocks the player grinds
     /// </summary>
-    public class GrindEvent : IStoryEvent
+    public class GrindEvent : IStoryEvent, IDialogEvent
     {
         public string ID { get { return "GRIND"; } set { } }
         public string Title { get { return "Grind"; } set { } }

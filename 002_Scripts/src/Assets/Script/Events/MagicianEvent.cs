@@ -9,7 +9,7 @@ namespace MINELIX.Tragic.Model.Events
     /// <summary>
     /// A magician who transforms, removes or conjures cards for essence
     /// </summary>
-    public class MagicianEvent : IStoryEvent, ICardSelectionEvent
+    public class MagicianEvent : IStoryEvent, ICardSelectionEvent, IDialogEvent
     {
         public string ID { get { return "MAGICIAN"; } set { } }
         public string Title { get { return "Magician"; } set { } }

@@ -9,7 +9,7 @@ namespace MINELIX.Tragic.Model.Events
     /// <summary>
     /// Handles the player visiting the market
     /// </summary>
-    public class MarketEvent : IStoryEvent, IItemSelectionEvent
+    public class MarketEvent : IStoryEvent, IItemSelectionEvent, IDialogEvent
     {
         public string ID { get { return "MARKET"; } set { } }
         public string Title { get { return "Market"; } set { } }

@@ -338,7 +338,7 @@ namespace MINELIX.Tragic.Controller
 
             if (!string.IsNullOrEmpty(narrative))
             {
-                gameController.dialogController.ShowDialog(narrative, DialogSpeaker.SisterInGame);
+                gameController.dialogController.ShowDialog(narrative, DialogSpeaker.SisterInGame, false);
             }
 
             gameController.dialogController.ShowDialogForTriggeredEvents(events);
@@ -349,7 +349,7 @@ namespace MINELIX.Tragic.Controller
             string narrative2 = endTurn.EndTurnEnemyPreActionPhase(Encounter, events);
             if (!string.IsNullOrEmpty(narrative2))
             {
-                gameController.dialogController.ShowDialog(narrative2, DialogSpeaker.SisterInGame);
+                gameController.dialogController.ShowDialog(narrative2, DialogSpeaker.SisterInGame, false);
             }
 
             yield return StartCoroutine(RunDamageChecks(events));
@@ -386,7 +386,7 @@ namespace MINELIX.Tragic.Controller
 
                 if (!string.IsNullOrEmpty(result.NarrativeDescription))
                 {
-                    gameController.dialogController.ShowDialog(result.NarrativeDescription, DialogSpeaker.SisterInGame);
+                    gameController.dialogController.ShowDialog(result.NarrativeDescription, DialogSpeaker.SisterInGame, false);
                 }
 
                 if (result.IsAttackOnPlayer || result.IsEffectAppliedToPlayer)
@@ -431,7 +431,7 @@ namespace MINELIX.Tragic.Controller
 
             if (!string.IsNullOrEmpty(narrative3))
             {
-                gameController.dialogController.ShowDialog(narrative3, DialogSpeaker.SisterInGame);
+                gameController.dialogController.ShowDialog(narrative3, DialogSpeaker.SisterInGame, false);
             }
 
             gameController.dialogController.ShowDialogForTriggeredEvents(events);
@@ -460,7 +460,7 @@ namespace MINELIX.Tragic.Controller
         {
             if (card == null)
                 throw new ArgumentNullException("card");
-            if (targetCharacter == null)
+            if (targetCharacter == null && card.Targets != TargetType.NoTarget)
                 throw new ArgumentNullException("targetCharacter");
             if (card.EnergyCost > Data.CurrentEnemyEncounter.CurrentEnergy)
                 throw new Exception("Tried to play a card with energy cost higher than available energy");
@@ -498,7 +498,7 @@ namespace MINELIX.Tragic.Controller
             if (Data.MainPlayer.Effects.ContainsKey(Effect.CharacterEffectID.DoubleNextEffect) && card.Classification == CardType.Effect)
             {
                 bool isDoublingCard = false;
-                if (card.HasComponent<ApplyEffect>() && card.GetComponent<ApplyEffect>().Effect.ID == Effect.CharacterEffectID.DoubleNextEffect)
+                if (card.HasComponent<Model.Component.ApplyEffect>() && card.GetComponent<Model.Component.ApplyEffect>().Effect.ID == Effect.CharacterEffectID.DoubleNextEffect)
                 {
                     isDoublingCard = true;
                 }
@@ -538,7 +538,7 @@ namespace MINELIX.Tragic.Controller
 
             if (card.HasComponent<Burn>())
             {
-                gameController.dialogController.ShowDialog($"Playing your {card.Name} card burns it, adding it to the Burn pile.", DialogSpeaker.SisterInGame);
+                gameController.dialogController.ShowDialog($"Playing your {card.Name} card burns it, adding it to the Burn pile.", DialogSpeaker.SisterInGame, false);
             }
 
             ResetCardHandUI();
@@ -945,7 +945,7 @@ namespace MINELIX.Tragic.Controller
                 if (Data.CurrentLocation.Chapter == GameChapter.Chapter1)
                 {
                     gameController.dialogController.LoadDialogSequence("Chapter2");
-                    if (Data.Mode == GameplayMode.Standard)
+                    if (Data.Mode == GameplayMode.Story)
                     {
                         gameController.dialogController.ShowInitialDialogEntry();
                     }
@@ -957,7 +957,7 @@ namespace MINELIX.Tragic.Controller
                 else if (Data.CurrentLocation.Chapter == GameChapter.Chapter2)
                 {
                     gameController.dialogController.LoadDialogSequence("Chapter3");
-                    if (Data.Mode == GameplayMode.Standard)
+                    if (Data.Mode == GameplayMode.Story)
                     {
                         gameController.dialogController.ShowInitialDialogEntry();
                     }

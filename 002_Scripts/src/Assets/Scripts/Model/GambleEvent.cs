@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace MINELIX.Tragic.Model.Events
 {
-    public class GambleEvent : IEventWithEncounters
+    public class GambleEvent : IEventWithEncounters, IDialogEvent
     {
         #region Properties and Fields
         private GameData data;
@@ -181,7 +181,7 @@ namespace MINELIX.Tragic.Model.Events
             }
             else if(linkID == "GambleTrade")
             {
-                List<Item> tradable = Player.Items.Values.Where(i => i.Slot != ItemSlot.Armor && i.Slot != ItemSlot.Junk && i.Slot != ItemSlot.Inventory).ToList();
+                List<Item> tradable = Player.Items.Values.Where(i => i.Slot != ItemSlot.Armor && i.Slot != ItemSlot.Weapon && i.Slot != ItemSlot.Inventory).ToList();
 
                 if(tradable.Count == 0)
                 {

@@ -1,5 +1,4 @@
 using MINELIX.Tragic.Model.Effect;
-using MINELIX.Tragic.Model.Encounter;
 using System;
 using System.Linq;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using MINELIX.Tragic.Model.Encounter;
 
 namespace MINELIX.Tragic.Model.Action
 {

@@ -185,7 +185,7 @@ namespace MINELIX.Tragic.Model.Action {
                 if (this.Mode == HealMode.BiggestDrop) {
                     healed.Clear();
                     healed.Add(targets.OrderByDescending(e => e.MaxHitPoints - e.HitPoints).ToList()[0]);
-                } else if (this.Mode == HealMode.Lowest) {
+                } else if (this.Mode == HealMode.LowestHealth) {
                     healed.Clear();
                     healed.Add(targets.OrderBy(e => e.HitPoints).ToList()[0]);
                 } else { // random

@@ -32,6 +32,8 @@ namespace MINELIX.Tragic.Model.Component
             }
 
             Message = other.Message;
+            Trigger = other.Trigger;
+            AppliesTo = other.AppliesTo;
         }
         #endregion
 

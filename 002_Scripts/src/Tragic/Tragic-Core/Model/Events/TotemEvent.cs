@@ -48,7 +48,7 @@ namespace MINELIX.Tragic.Model.Events
 
         public GameEventResult HandleCardSelection(string linkID, List<PlayerCard> selectedCards)
         {
-            if(linkID != "TotemCursesRemove") throw new Exception("Card selection handler called for unexpected link: "+linkID);
+            if(linkID != "TotemPickCards") throw new Exception("Card selection handler called for unexpected link: "+linkID);
             PlayerCharacter player= GameData.GetInstance().MainPlayer;
             if(selectedCards.Count*RemovalCost > player.Currency) throw new Exception("Too many cards selected in Totem event");
             

@@ -1,6 +1,6 @@
 namespace MINELIX.Tragic.Model.Events
 {
-    public class WildEvent : IEventWithEncounters
+    public class WildEvent : IEventWithEncounters, IDialogEvent
     {
         
 #region Properties

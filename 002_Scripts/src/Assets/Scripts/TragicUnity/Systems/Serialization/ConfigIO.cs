@@ -88,6 +88,8 @@ namespace MINELIX.Tragic.IO {
                         throw new Exception($"The card Name {entry.Name} is duplicated in {entry.ID} and {cardNames[entry.Name].ID}");
 
                     results.Add(entry.ConvertToCard());
+                    cardIDs[entry.ID] = entry;
+                    cardNames[entry.Name] = entry;
                 }
             } 
             

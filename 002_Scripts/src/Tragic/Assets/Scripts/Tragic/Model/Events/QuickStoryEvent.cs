@@ -914,7 +914,7 @@ namespace MINELIX.Tragic.Model.Events
 
                     return result;
                 }
-                else if (selectedCard.Rarity == Rarity.Common)
+                else if (selectedCard.Rarity == Rarity.Normal)
                 {
                     result.AddNarrative(string.Format("\"You place your {0} on the altar. It bounces and shakes for a few seconds as a web of cracks appear on its surface. The card fragments along the lines of the cracks then each piece burns in a yellow flame.\"\n\"You wait a moment, but nothing else seems to happen. The altar appears lifeless now that it has destroyed one of your cards. You decide to leave the strange room.\"", selectedCard.Name));
                     return result;
