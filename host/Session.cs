@@ -20,7 +20,7 @@ namespace Host
         static readonly Dictionary<string, Action<Session>> scenes = new Dictionary<string, Action<Session>>
         {
             ["tarot"] = TarotScene.Build,
-            ["tragic"] = null,
+            ["tragic"] = TragicScene.Build,
         };
 
         public const string Help =
@@ -194,7 +194,9 @@ namespace Host
                 case "click":
                     return Click(args[0]);
                 case "link":
-                    return Link(args.Length > 1 ? args[0] : null, args[args.Length - 1]);
+                    // `link [TEXT] ID`: the first word names a text only where such a text is shown; ids may hold spaces
+                    bool named = args.Length > 1 && Find<TMP_Text>(args[0]) != null;
+                    return Link(named ? args[0] : null, string.Join(" ", args.Skip(named ? 1 : 0)));
                 case "type":
                     string[] parts = line.Trim().Split((char[])null, 3, StringSplitOptions.RemoveEmptyEntries);
                     return Type(parts[1], parts.Length > 2 ? parts[2].Trim() : "");

@@ -191,13 +191,14 @@ namespace UnityEngine
         T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             List<T> found = new List<T>();
-            CollectInChildren(this, includeInactive, found);
+            CollectInChildren(this, includeInactive, found, true);
             return found.ToArray();
         }
 
-        static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> found)
+        // as in Unity, the object it is called on is searched even when inactive
+        static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> found, bool root = false)
         {
-            if (!includeInactive && !go.activeInHierarchy)
+            if (!root && !includeInactive && !go.activeInHierarchy)
             {
                 return;
             }

@@ -375,7 +375,8 @@ namespace MINELIX.Tragic.Controller
             }
 
             // Find some way to populate the CurrentEventTriple, sigh
-            game_data.CurrentLocation = game_data.EventMap.GetLocationForTriple(triple);
+            GameLocation location = game_data.EventMap.GetLocationForTriple(triple);
+            game_data.CurrentLocation = new GameLocation(location.Chapter, location.Section);
             game_data.CurrentEventTriple = triple;
 
             switch(triple.IconDescription)
@@ -387,11 +388,11 @@ namespace MINELIX.Tragic.Controller
                 case "Spider":
                 case "Snake":
                 case "Mushroom":
-                case "Totem":
+                case "Cup":
                 case "Question Mark":
                     game_controller.StartEvent(triple.EventOption1);
                     break;
-                case "Cup":
+                case "Totem":
                     game_controller.StartEvent(triple.EventOption2);
                     break;
                 case "Scales":

@@ -257,6 +257,7 @@ namespace MINELIX.Tragic.Controller
             var location = GameData.GetInstance().CurrentLocation;
             if (location.Chapter == GameChapter.Chapter1 && location.Section == DungeonSection.First) {
                 ShowDialogEntry("Dungeon_FirstPoolUsed");
+                return;
             }
 
             ShowDialog("\"The waters of the prismatic pool seep into the rocky floor until there is no sign that they had been there at all.\"", DialogSpeaker.SisterInGame, true);

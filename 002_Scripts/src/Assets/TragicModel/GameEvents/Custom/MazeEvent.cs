@@ -324,7 +324,7 @@ namespace MINELIX.Tragic.Model.Events
             if (mazeEvent == MazeEventType.EssenceGain)
             {
                 PlayerCharacter player = GameData.GetInstance().MainPlayer;
-                int essenceGain = Math.Max(10, player.MaxCurrency - player.Currency);
+                int essenceGain = Math.Min(10, player.MaxCurrency - player.Currency);
                 player.AddCurrency(10);
                 result.IsCharacterSheetUpdateRequired = true;
 
@@ -393,7 +393,7 @@ namespace MINELIX.Tragic.Model.Events
             {
                 PlayerCharacter player = GameData.GetInstance().MainPlayer;
 
-                entry.Text = "\"You move along the dimly lit passageway a few feet and stop again to get your bearings. Much to your surprise, there in the middle of the cavern floor lays a {0} ({1}).\"";
+                entry.Text = String.Format("\"You move along the dimly lit passageway a few feet and stop again to get your bearings. Much to your surprise, there in the middle of the cavern floor lays a {0} ({1}).\"", Accessory.Name, Item.GetSlotName(Accessory.Slot));
                 if (player.Items.ContainsKey(Accessory.Slot))
                 {
                     entry.AddChoice("Maze_TakeAccessory", String.Format("Replace your {0} with the {1}", player.Items[Accessory.Slot].Name, Accessory.Name));

@@ -59,7 +59,7 @@ namespace MINELIX.Tragic.Model.Events
             }
 
             var result = new GameEventResult(false, null);
-            result.EntryID = "TotemPickCards";
+            result.EntryID = "TotemCursesRemoved";
             result.IsCharacterSheetUpdateRequired = true;
             return result;
         }
@@ -80,13 +80,13 @@ namespace MINELIX.Tragic.Model.Events
                 List<PlayerCard> cursesInDeck = GameData.GetInstance().MainPlayer.PlayerDeck.Cards.OfType<PlayerCard>().Where(c => c.Classification == CardType.Curse).ToList();
                 var result = new GameEventResult(false,responseEntry);
                 result.IsCardChoiceRequired=true;
-                result.CardChoiceMax = cursesInDeck.Count;
+                result.CardChoiceMax = Math.Min(cursesInDeck.Count, GameData.GetInstance().MainPlayer.Currency / RemovalCost);
                 result.CardChoiceMin = 0;
                 result.CardChoices = cursesInDeck;
                 if(cursesInDeck.Count == 1)
                     result.CardChoiceTitle = "Choose the curse if you want to remove it";
                 else
-                    result.CardChoiceTitle = "Choose up to "+cursesInDeck.Count+" curses to remove";
+                    result.CardChoiceTitle = "Choose up to "+result.CardChoiceMax+" curses to remove";
                 return result;
             }
             return new GameEventResult(false,responseEntry);

@@ -113,8 +113,8 @@ namespace MINELIX.Tragic.IO.Save
             data.CurrentEnemyEncounter = null;
             data.CurrentEvent = null;
             var section = new GameLocation(data.CurrentLocation.Chapter, data.CurrentLocation.Section);
-            var triples = data.EventMap.EventChoices[section];
-            data.CurrentEventTriple = triples.FirstOrDefault(t => t.IconDescription == CurrentEventTripleIcon);
+            data.EventMap.EventChoices.TryGetValue(section, out var triples);
+            data.CurrentEventTriple = triples?.FirstOrDefault(t => t.IconDescription == CurrentEventTripleIcon);
 
             return data;
         }

@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Host;
+using MINELIX.Tragic.IO;
+using MINELIX.Tragic.Model;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Tragic's new game (issue 4), from the title screen to the first fight, through the scene the start builds and
+    /// its input lines. The saves go to a temp folder.
+    /// </summary>
+    [Collection("World")]
+    public class TragicSceneTests : IDisposable
+    {
+        readonly string saves = Path.Combine(Path.GetTempPath(), "tragic-" + Guid.NewGuid().ToString("N"));
+        Session session;
+
+        public TragicSceneTests()
+        {
+            Debug.Quiet = true;
+            Directory.CreateDirectory(saves);
+            Application.persistentDataPath = saves;
+        }
+
+        public void Dispose()
+        {
+            Application.persistentDataPath = null;
+            Directory.Delete(saves, true);
+        }
+
+        static GameData Data { get { return GameData.GetInstance(); } }
+
+        void Start() { session = Session.Start("tragic"); }
+
+        void Run(params string[] lines)
+        {
+            foreach (string line in lines)
+            {
+                Assert.DoesNotContain(session.Feed(line), l => l.StartsWith("no ") || l.StartsWith("? "));
+            }
+            Assert.Empty(SceneRunner.Errors);
+        }
+
+        string Text(string name) { return session.Texts().TryGetValue(name, out string text) ? text : null; }
+
+        // The link ids of the choices on screen.
+        List<string> Links()
+        {
+            return session.Texts().Where(t => t.Key.StartsWith("Choice")).OrderBy(t => int.Parse(t.Key.Substring(6)))
+                .Select(t => Regex.Match(t.Value, "<link=([^>]*)>").Groups[1].Value).ToList();
+        }
+
+        void Saved(string file, string text) { File.WriteAllText(Path.Combine(saves, file), text); }
+
+        static readonly string[] Tutorial =
+        {
+            "click NewGameButton", "link Prologue_Yes", "link [Action]Start_Tutorial", "wait 60",
+            "link Continue", "link Continue", "link Continue", "link Continue", "link Continue", "link Continue",
+            "drag Card1 Enemy1", "wait 120", "link Continue", "click EndTurnButton", "wait 60",
+            "link Continue", "drag Card2 Player", "wait 120", "click EndTurnButton", "wait 60",
+            "link Continue", "drag Card1 Enemy1", "wait 120", "click EndTurnButton", "wait 60",
+            "drag Card1 Enemy1", "wait 120",
+        };
+
+        // Class, a name from the offered ones, the first offered piece of gear: up to the character sheet.
+        void CreateCharacter(string playerClass)
+        {
+            Saved("TutorialComplete.txt", "");
+            Start();
+            Run("click CasualToggle", "click NewGameButton", "link [Action]SelectClass_" + playerClass, "link SelectAName");
+            Run("link " + Links()[0], "link [Action]SelectStartingGear", "click Item1Choose", "wait 2");
+        }
+
+        [Fact]
+        public void TheTitleScreenLocksTheModesUntilTheTutorialIsDoneAndContinueUntilThereIsASave()
+        {
+            Start();
+            Assert.Equal("v" + Application.version, Text("VersionText"));
+            Assert.Equal("StoryToggle on | CasualToggle locked | RogueToggle locked | HardToggle locked", Text("modes"));
+            Assert.Equal("locked", Text("continue"));
+            Assert.Equal("New Game", Text("NewGameButtonLabel"));
+
+            Saved("TutorialComplete.txt", "");
+            Saved("Latest.txt", "RUN");
+            Saved("RUN_X.json", "{}");
+            Start();
+            Assert.Equal("StoryToggle on | CasualToggle | RogueToggle | HardToggle", Text("modes"));
+            Assert.Equal("can continue", Text("continue"));
+        }
+
+        [Fact]
+        public void NewGameInStoryModeShowsThePrologueWhoseLinkStartsTheTutorial()
+        {
+            Start();
+            Run("click NewGameButton");
+            Assert.Equal(DialogIO.ReadDialogSequence("Prologue").Entries["Prologue"].Text, Text("BrotherBubble"));
+            Assert.Contains("<link=Prologue_Yes>", Text("SpeechNext"));
+
+            Run("link Prologue_Yes", "link [Action]Start_Tutorial", "wait 60");
+            Assert.Equal(DialogIO.ReadDialogSequence("Tutorial").Entries["Tutorial_01"].Text, Text("TutorialText"));
+            Assert.Equal(MainGamePhase.InTutorial, Data.GamePhase);
+        }
+
+        [Fact]
+        public void TheTutorialIsPlayedStepByStepWonAndLeadsToChapter1()
+        {
+            DialogSequence steps = DialogIO.ReadDialogSequence("Tutorial");
+            Start();
+            Run(Tutorial.Take(10).ToArray());
+            Assert.Equal(steps.Entries["Tutorial_07"].Text, Text("TutorialText"));
+            Assert.Equal("Card1 playable", Text("hand"));
+            Run(Tutorial.Skip(10).Take(2).ToArray());
+            Assert.Equal(steps.Entries["Tutorial_08"].Text, Text("TutorialText"));
+            Assert.False(File.Exists(Path.Combine(saves, "TutorialComplete.txt")));
+
+            Run(Tutorial.Skip(12).ToArray());
+            Assert.True(File.Exists(Path.Combine(saves, "TutorialComplete.txt")));
+            Assert.Null(Text("TutorialText"));
+            Assert.Equal(new[] { "[Action]Start_Chapter1" }, Links());
+
+            Run("link [Action]Start_Chapter1");
+            Assert.Contains("<link=[Action]Start_Registration>", Text("SpeechNext"));
+        }
+
+        [Fact]
+        public void NewGameInAnotherModeGoesStraightToCharacterCreation()
+        {
+            Saved("TutorialComplete.txt", "");
+            Start();
+            Run("click RogueToggle", "click NewGameButton");
+            Assert.Equal(GameplayMode.Rogue, Data.Mode);
+            Assert.Equal(new[] { "[Action]SelectClass_Berserker", "[Action]SelectClass_Mage", "[Action]SelectClass_Rogue" }, Links());
+        }
+
+        [Fact]
+        public void CharacterCreationGivesClassNameGearSheetAndStartingDeck()
+        {
+            Saved("TutorialComplete.txt", "");
+            Start();
+            Run("click CasualToggle", "click NewGameButton", "link [Action]SelectClass_Rogue");
+            Assert.Equal(75, Data.MainPlayer.MaxHitPoints);
+            Assert.Equal("R_WEAPON_1", Data.MainPlayer.Items[ItemSlot.Weapon].ID);
+
+            Run("link SelectAName");
+            List<string> names = Links(); // five names (fewer if two come out the same), then "more"
+            Assert.All(names.SkipLast(1), l => Assert.StartsWith("[Action]NameSelected_", l));
+            Assert.Equal("SelectAName_More", names.Last());
+            Run("link SelectAName_More");
+            Assert.Equal("SelectAName_More", Links().Last());
+
+            string name = Links()[0].Substring("[Action]NameSelected_".Length);
+            Run("link " + Links()[0], "link [Action]SelectStartingGear");
+            Assert.Equal("Select a Piece of Starting Gear", Text("ItemChoiceHeader"));
+            string gear = Text("Item3Name");
+            Run("click Item3Choose", "wait 2");
+            Assert.Contains(Data.MainPlayer.Items.Values, i => i != null && i.Name == gear);
+            Assert.Equal(name, Text("SheetName"));
+            Assert.Equal("Rogue", Text("SheetClass"));
+            Assert.StartsWith("Armor BASE_ARMOR | Weapon R_WEAPON_1", Text("gear"));
+
+            Run("link [Action]ViewDeck");
+            Assert.Equal("Starting Deck", Text("DeckHeader"));
+            Assert.NotNull(Text("DeckCard10Name"));
+            Assert.Null(Text("DeckCard11Name"));
+            Run("click DeckClose");
+            Assert.Null(Text("DeckHeader"));
+        }
+
+        [Fact]
+        public void EnteringTheFirstDungeonStartsTheFirstFight()
+        {
+            CreateCharacter("Berserker");
+            Run("link [Action]StartFirstDungeon", "wait 30", "link Dungeon_Start", "wait 30", "link [Action]StartEncounter", "wait 200");
+            Assert.Equal(MainGamePhase.InEnemyEncounter, Data.GamePhase);
+            Assert.Equal(Data.CurrentEnemyEncounter.Enemies[0].Name, Text("Enemy1Name"));
+            Assert.NotNull(Text("Card5Name"));
+            Assert.Equal("3/3", Text("Energy"));
+        }
+
+        [Fact]
+        public void NewGameWithASaveAsksToConfirmAndNoKeepsTheSave()
+        {
+            Saved("TutorialComplete.txt", "");
+            Saved("Latest.txt", "RUN");
+            Saved("RUN_X.json", "{}");
+            Start();
+            Run("click NewGameButton");
+            Assert.NotNull(Text("ConfirmText"));
+            Assert.Null(Text("NewGameButtonLabel"));
+
+            Run("click NoButton");
+            Assert.Equal("RUN", File.ReadAllText(Path.Combine(saves, "Latest.txt")));
+            Assert.Equal("New Game", Text("NewGameButtonLabel"));
+            Assert.Null(Text("ConfirmText"));
+        }
+    }
+}
