@@ -180,7 +180,7 @@ namespace MINELIX.Tragic.Model
 
         public Character DetermineTargetForPlayer(TargetType targetType)
         {
-            return DetermineTargetForPlayer(targetType, Enemies[GameData.GetInstance().GameRandom.Next(Enemies.Count)]);
+            return DetermineTargetForPlayer(targetType, Enemies.Count == 0 ? null : Enemies[GameData.GetInstance().GameRandom.Next(Enemies.Count)]);
         }
 
         public Character DetermineTargetForPlayer(TargetType targetType, Enemy targetEnemy)

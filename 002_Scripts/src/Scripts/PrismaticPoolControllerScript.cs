@@ -201,7 +201,7 @@ namespace MINELIX.Tragic.Controller
             }
             else if (this.CurrentQuality == PoolQuality.Great)
             {
-                changeAmount = player.HitPoints;
+                changeAmount = player.MaxHitPoints;
                 currencyBonus = Math.Max(player.MaxCurrency, player.HitPoints / 2);
             }
 

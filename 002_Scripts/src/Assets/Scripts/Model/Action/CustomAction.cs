@@ -185,7 +185,6 @@ namespace MINELIX.Tragic.Model.Action
                     snake.MaxHitPoints = enemy.HitPoints;
                     snake.HitPoints = enemy.HitPoints;
                     result.EnemiesToAdd.Add(snake);
-                    encounter.Enemies.Add(snake);
                 }
                 result.EnemiesToRemove.Add(enemy);
                 result.AddNarrative(string.Format("The three twisting colors that comprised the snake's body untwine from each other, separating the {0} into three {1}s.", enemy.Name, result.EnemiesToAdd[0].Name));
@@ -198,7 +197,6 @@ namespace MINELIX.Tragic.Model.Action
                     snake.MaxHitPoints = enemy.HitPoints;
                     snake.HitPoints = enemy.HitPoints;
                     result.EnemiesToAdd.Add(snake);
-                    encounter.Enemies.Add(snake);
                 }
                 result.EnemiesToRemove.Add(enemy);
                 result.AddNarrative(string.Format("The {0} cleaves in half to separate into two {1}s.", enemy.Name, result.EnemiesToAdd[0].Name));

@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Host;
+using MINELIX.Tragic.Controller;
+using MINELIX.Tragic.Model;
+using MINELIX.Tragic.Model.Events;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Tragic's view scripts (issues 4, 5): a click on a dialog link, through the scene the start builds.
+    /// </summary>
+    [Collection("World")]
+    public class TragicViewTests : IDisposable
+    {
+        readonly string saves = Path.Combine(Path.GetTempPath(), "tragic-" + Guid.NewGuid().ToString("N"));
+
+        public TragicViewTests()
+        {
+            Debug.Quiet = true;
+            Directory.CreateDirectory(saves);
+            Application.persistentDataPath = saves;
+        }
+
+        public void Dispose()
+        {
+            Application.persistentDataPath = null;
+            Directory.Delete(saves, true);
+        }
+
+        // An event that notes the links it is handed and answers with an entry of the chapter.
+        class NotingEvent : IGameEvent
+        {
+            public readonly List<string> Links = new List<string>();
+
+            public GameEventResult StartEvent() { return new GameEventResult(); }
+
+            public GameEventResult HandleDialogChoiceMade(string linkID, DialogEntry responseEntry)
+            {
+                Links.Add(linkID);
+                return new GameEventResult { EntryID = "TutorialStory_01" };
+            }
+        }
+
+        [Fact]
+        public void AClickedLinkGoesToTheFirstVisitLinkThenTheChaptersEntryThenTheEvent()
+        {
+            Session session = Session.Start("tragic");
+            DialogControllerScript dialog = GameControllerScript.GetInstance().dialogController;
+            dialog.LoadDialogSequence("Prologue");
+            NotingEvent gameEvent = new NotingEvent();
+            dialog.LoadGameEvent(gameEvent, null);
+            DialogEntry fork = new DialogEntry("Fork", DialogSpeaker.SisterInGame, "Two passages.");
+            fork.Choices["TutorialStory_02"] = new DialogChoice { LinkID = "TutorialStory_02", UserText = "Left", InitialLinkID = "Prologue_Yes" };
+            fork.Choices["Right"] = new DialogChoice { LinkID = "Right", UserText = "Right" };
+
+            string Click(string id)
+            {
+                dialog.ShowDialogEntry(fork);
+                Assert.DoesNotContain(session.Feed("link " + id), l => l.StartsWith("no "));
+                return dialog.CurrentEntry.InternalID;
+            }
+
+            Assert.Equal("Prologue_Yes", Click("TutorialStory_02"));
+            Assert.Equal("TutorialStory_02", Click("TutorialStory_02"));
+            Assert.Empty(gameEvent.Links);
+            Assert.Equal("TutorialStory_01", Click("Right"));
+            Assert.Equal(new[] { "Right" }, gameEvent.Links);
+            Assert.Empty(SceneRunner.Errors);
+        }
+    }
+}
