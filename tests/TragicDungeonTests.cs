@@ -110,6 +110,14 @@ namespace Tests
         public void ThePoolTakesTheEssenceAndGivesEachKindOfReward()
         {
             PrismaticPoolControllerScript pool = GameControllerScript.GetInstance().prismaticPoolController;
+            Console("JumpTo FirstPool");
+            Run("link [Action]RecklessAndFill", "link [Pool]UsePrismaticPool");
+            pool.CurrentCategory = PoolCatgeory.MaxHitPoints;
+            Run("link [Pool]GetPoolReward", "link [Pool]Continue");
+            Assert.Equal("Dungeon_FirstPoolUsed", GameControllerScript.GetInstance().dialogController.CurrentEntry.InternalID);
+            Run("link [Pool]NextChapter");
+            Assert.Equal(DungeonSection.Second, Data.CurrentLocation.Section);
+
             foreach (PoolCatgeory category in Enum.GetValues(typeof(PoolCatgeory)))
             {
                 Console("JumpTo Dungeon2");
@@ -146,16 +154,16 @@ namespace Tests
         }
 
         // Each event started from the debug console plays through its links to its end, paying or costing what its
-        // code says, and then the dungeon moves on (to the next room, or to the pool after a single-event path).
+        // code says, and then the dungeon moves on to the next room of its path (3: the pool).
         [Theory]
-        [InlineData("Dungeon2", "Scales", "SetCurrency 100|MarketBoothsLeft|MarketBoothHead|MarketOffersHead|click Item1Choose|MarketBoothsLeft|MarketBoothHead|MarketSellHead|MarketBoothsLeft|[Action]Leave", "")]
-        [InlineData("Dungeon2", "Cards", "MagicPickCardTransformationIntro|click DeckCard1|click DeckClose|MagicTransformationOpenHands|[Action]Leave", "")]
-        [InlineData("Dungeon2", "Grindstone", "GrindExamineMineral|GrindNewRock|GrindGrind|GrindGrind|GrindGrind|GrindGrind|GrindGrind|[Action]Leave", "I_GRIND_MINERAL")]
-        [InlineData("Dungeon2", "Cup", "SetCurrency 60|GambleFollow|GambleEssenceCheck|GambleLeaveCheck", "I_CRYSTAL_CUP")]
-        [InlineData("Dungeon3", "Bridge", "BridgePhilosophy|[Action]Leave", "I_OMEGA_CHARM")]
-        [InlineData("Dungeon2", "Campfire", "CampfireSong|CampfireStory|[Action]Leave", "I_WOLF_TOOTH")]
-        [InlineData("Dungeon2", "Totem", "AddCard C_WOUND|AddCard C_WOUND|SetCurrency 20|TotemCursesRemove|TotemPickCards|click DeckCard1|click DeckCard2|click DeckClose|[Action]Leave", "")]
-        public void AnEventsLinksLeadToItsEndAndTheDungeonMovesOn(string dungeon, string icon, string steps, string souvenir)
+        [InlineData(3, "Dungeon2", "Scales", "SetCurrency 100|MarketBoothsLeft|MarketBoothHead|MarketOffersHead|click Item1Choose|MarketBoothsLeft|MarketBoothHead|MarketSellHead|MarketBoothsLeft|[Action]Leave", "")]
+        [InlineData(3, "Dungeon2", "Cards", "MagicPickCardTransformationIntro|click DeckCard1|click DeckClose|MagicTransformationOpenHands|[Action]Leave", "")]
+        [InlineData(1, "Dungeon2", "Grindstone", "GrindExamineMineral|GrindNewRock|GrindGrind|GrindGrind|GrindGrind|GrindGrind|GrindGrind|[Action]Leave", "I_GRIND_MINERAL")]
+        [InlineData(1, "Dungeon2", "Cup", "SetCurrency 60|GambleFollow|GambleEssenceCheck|GambleLeaveCheck", "I_CRYSTAL_CUP")]
+        [InlineData(1, "Dungeon3", "Bridge", "BridgePhilosophy|[Action]Leave", "I_OMEGA_CHARM")]
+        [InlineData(3, "Dungeon2", "Campfire", "CampfireSong|CampfireStory|[Action]Leave", "I_WOLF_TOOTH")]
+        [InlineData(2, "Dungeon2", "Totem", "AddCard C_WOUND|AddCard C_WOUND|SetCurrency 20|TotemCursesRemove|TotemPickCards|click DeckCard1|click DeckCard2|click DeckClose|[Action]Leave", "")]
+        public void AnEventsLinksLeadToItsEndAndTheDungeonMovesOn(int next, string dungeon, string icon, string steps, string souvenir)
         {
             Console("JumpTo " + dungeon);
             Console("StartEvent " + icon);
@@ -177,7 +185,7 @@ namespace Tests
                     Run("link " + step, "wait 5");
                 }
             }
-            Assert.Equal(1, Data.CurrentLocation.SectionIndex);
+            Assert.Equal(next, Data.CurrentLocation.SectionIndex);
             if (souvenir != "")
             {
                 Assert.True(Carries(souvenir), souvenir);

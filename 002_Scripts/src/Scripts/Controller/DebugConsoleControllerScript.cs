@@ -393,11 +393,13 @@ namespace MINELIX.Tragic.Controller
                     game_controller.StartEvent(triple.EventOption1);
                     break;
                 case "Totem":
+                    game_data.CurrentLocation.SectionIndex = 1;
                     game_controller.StartEvent(triple.EventOption2);
                     break;
                 case "Scales":
                 case "Campfire":
                 case "Pair of Cards":
+                    game_data.CurrentLocation.SectionIndex = 2;
                     game_controller.StartEvent(triple.EventOption3);
                     break;
                 default:

@@ -43,6 +43,7 @@ namespace MINELIX.Tragic.Model.Events
             else if (linkID == "GrindGrind")
             {
                 this.RockGrindCount++;
+                result.Entry = responseEntry = new DialogEntry(responseEntry);
 
                 if (this.RockGrindCount == 2)
                 {
