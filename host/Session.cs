@@ -90,7 +90,11 @@ namespace Host
             {
                 if (!keys.Contains(key))
                 {
-                    lines.Add(shown[key][0] + " (hidden)");
+                    // A rebuilt panel shows its texts again under the same names: those are not hidden.
+                    if (!now.Any(i => i.Value[0] == shown[key][0]))
+                    {
+                        lines.Add(shown[key][0] + " (hidden)");
+                    }
                     shown.Remove(key);
                 }
             }
