@@ -176,11 +176,32 @@ namespace Tests
         public void EnteringTheFirstDungeonStartsTheFirstFight()
         {
             CreateCharacter("Berserker");
-            Run("link [Action]StartFirstDungeon", "wait 30", "link Dungeon_Start", "wait 30", "link [Action]StartEncounter", "wait 200");
+            EnterFirstFight();
             Assert.Equal(MainGamePhase.InEnemyEncounter, Data.GamePhase);
             Assert.Equal(Data.CurrentEnemyEncounter.Enemies[0].Name, Text("Enemy1Name"));
             Assert.NotNull(Text("Card5Name"));
             Assert.Equal("3/3", Text("Energy"));
+        }
+
+        void EnterFirstFight()
+        {
+            Run("link [Action]StartFirstDungeon", "wait 30", "link Dungeon_Start", "wait 30", "link [Action]StartEncounter", "wait 200");
+        }
+
+        // Given up after a defeat, back on the title screen: the next new game fights on its own data and screen.
+        [Fact]
+        public void ANewGameAfterGivingUpPlaysItsFight()
+        {
+            CreateCharacter("Mage");
+            EnterFirstFight();
+            Run("key LeftControl LeftShift", "type ConsoleInput SetHealth 1", "key LeftControl LeftShift", "click EndTurnButton", "wait 600",
+                "link Defeat_RestoreGame", "link [Action]EndGame", "wait 60", "click GameEndClose");
+            Run("click CasualToggle", "click NewGameButton", "link [Action]SelectClass_Rogue", "link SelectAName");
+            Run("link " + Links()[0], "link [Action]SelectStartingGear", "click Item1Choose", "wait 2");
+            EnterFirstFight();
+            string strike = session.Texts().First(t => Regex.IsMatch(t.Key, @"^Card\d+Name$") && t.Value == "Strike").Key;
+            Run("drag " + strike.Replace("Name", "") + " Enemy1", "wait 120");
+            Assert.Equal("2/3", Text("Energy"));
         }
 
         [Fact]

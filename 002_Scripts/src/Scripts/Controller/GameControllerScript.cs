@@ -664,7 +664,7 @@ namespace MINELIX.Tragic.Controller
         public void HideAllUI()
         {
             this.newGameController.newGameCanvas.gameObject.SetActive(false);
-            this.encounterController.encounterPanel.gameObject.SetActive(false);
+            this.encounterController.HideEncounterUI();
             this.characterSheetController.characterSheetPanel.gameObject.SetActive(false);
             this.deckDisplayController.maskPanel.gameObject.SetActive(false);
             this.dialogController.speechBubbleNext.gameObject.SetActive(false);

@@ -98,6 +98,7 @@ namespace MINELIX.Tragic.Controller {
         public void StartNewGameUI()
         {
             GameData.ResetInstance();
+            gameController.encounterController.CombatManager = null; // bound to the old game's data, made again on use
             GameData data = GameData.GetInstance();
             data.Mode = GameplayMode.Story;
 
