@@ -198,6 +198,22 @@ namespace Tests
             }
         }
 
+        // The magician's second trick names the second card, not the first one's (its entries are filled in copies).
+        [Fact]
+        public void ASecondMagicTrickNamesItsOwnCard()
+        {
+            Console("JumpTo Dungeon2");
+            Console("StartEvent Cards");
+            Console("SetCurrency 100");
+            foreach (string card in new[] { "DeckCard1", "DeckCard6" })
+            {
+                Run("link MagicOffers", "link MagicPickCardTransformation", "wait 30");
+                string name = session.Texts()[card + "Name"];
+                Run("click " + card, "click DeckClose", "wait 30", "link MagicTransformation3", "wait 30");
+                Assert.Contains("where your " + name + " was", Dialog());
+            }
+        }
+
         [Theory]
         [InlineData("Cards", "MagicOffers|MagicPickCardTransformation", "Not enough essence")]
         [InlineData("Totem", "AddCard C_WOUND|TotemCursesRemove", "Your vial is too light")]

@@ -158,6 +158,16 @@ namespace Tests
             Assert.Equal(DialogIO.ReadDialogSequence("Dungeon1").Entries["Dungeon_FirstWin"].Text, Text("Sister1"));
         }
 
+        // An item set off by the last enemy's death tells so before the win dialog, which keeps its way on.
+        [Fact]
+        public void AWinThatSetsOffAnItemKeepsTheWinDialogsChoice()
+        {
+            Fight("LONE_GOBLIN");
+            Console("AddItem BA_WAR_TORC", "EnemyHealth1");
+            Run("drag " + Hand("SH_METEOR") + " Enemy1", "wait 400", "click DeckCard1", "click DeckClose", "wait 200");
+            Assert.Contains("[Action]StartEncounter", Text("Choice1"));
+        }
+
         [Fact]
         public void LosingAFightShowsTheDefeatDialogWhoseRestoreComesBackStronger()
         {

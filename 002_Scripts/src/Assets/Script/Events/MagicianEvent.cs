@@ -33,6 +33,7 @@ namespace MINELIX.Tragic.Model.Events
             GameData data = GameData.GetInstance();
             PlayerCharacter player = data.MainPlayer;
 
+            responseEntry = new DialogEntry(responseEntry); // the placeholders are filled in a copy, the sequence's entry stays as written
             this.FormatResponse(responseEntry);
 
             if (linkID == "MagicPickCardTransformationIntro")
@@ -149,7 +150,7 @@ namespace MINELIX.Tragic.Model.Events
             DialogControllerScript dialogController = GameControllerScript.GetInstance().dialogController;
 
             this.ChosenCard = selecteedCards.Count > 0 ? selecteedCards[0] : null;
-            DialogEntry entry = dialogController.FindEntry(linkID);
+            DialogEntry entry = new DialogEntry(dialogController.FindEntry(linkID));
 
             this.FormatResponse(entry);
 

@@ -680,6 +680,7 @@ namespace MINELIX.Tragic.Controller
 
             if (CheckEncounterWin())
             {
+                gameController.dialogController.ShowDialogForTriggeredEvents(events); // before the win dialog, whose choices a later dialog would clear
                 yield return StartCoroutine(HandleEncounterWin());
                 yield break;
             }
