@@ -20,11 +20,6 @@ namespace Host
                 return 1;
             }
             Session session = Session.Start(game);
-            if (session == null)
-            {
-                Console.WriteLine(game + ": not built yet");
-                return 1;
-            }
             session.Changes().ForEach(Console.WriteLine);
             string line;
             while ((line = Console.ReadLine()) != null)

@@ -45,7 +45,7 @@ namespace Host
         /// <summary>Builds the named game's scene and runs its first frame; null if there is no such game.</summary>
         public static Session Start(string game)
         {
-            if (!scenes.TryGetValue(game ?? "", out Action<Session> build) || build == null)
+            if (!scenes.TryGetValue(game ?? "", out Action<Session> build))
             {
                 return null;
             }
