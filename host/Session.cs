@@ -222,14 +222,21 @@ namespace Host
 
         static Vector2 Center(GameObject go)
         {
-            return go.transform is RectTransform rt ? ScreenRect(rt).center : new Vector2(Input.mousePosition.x, Input.mousePosition.y);
+            return go.transform is RectTransform rt ? rt.ScreenRect().center : new Vector2(Input.mousePosition.x, Input.mousePosition.y);
         }
 
-        static Rect ScreenRect(RectTransform rt)
+        // A UI object for a scene: a RectTransform centred on screen pixel (x, y), w by h pixels, under parent.
+        public static GameObject Ui(string name, GameObject parent, float x, float y, float w, float h)
         {
-            Vector3[] corners = new Vector3[4];
-            rt.GetWorldCorners(corners);
-            return new Rect(corners[0].x, corners[0].y, corners[2].x - corners[0].x, corners[2].y - corners[0].y);
+            GameObject go = new GameObject(name);
+            RectTransform rt = go.AddComponent<RectTransform>();
+            if (parent != null)
+            {
+                rt.SetParent(parent.transform, false);
+            }
+            rt.position = new Vector3(x, y, 0);
+            rt.sizeDelta = new Vector2(w, h);
+            return go;
         }
 
         PointerEventData Pointer(Vector2 position)
@@ -287,7 +294,7 @@ namespace Host
                     if (info.linkInfo[i].GetLinkID() == id)
                     {
                         // The middle of the link's characters, laid out as TMP_TextUtilities lays them out.
-                        Rect r = ScreenRect(rt);
+                        Rect r = rt.ScreenRect();
                         float middle = info.linkInfo[i].linkTextfirstCharacterIndex + info.linkInfo[i].linkTextLength / 2f;
                         Press(go, Pointer(new Vector2(r.xMin + r.width * middle / info.characterCount, r.center.y)));
                         SceneRunner.Step();

@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using static Host.Session;
 
 namespace Host
 {
@@ -139,20 +140,6 @@ namespace Host
         {
             float signed = degrees > 180 ? degrees - 360 : degrees;
             return Mathf.Abs(signed) < 0.05f ? 0 : signed;
-        }
-
-        // A UI object: a RectTransform centred on screen pixel (x, y), w by h pixels, under parent.
-        static GameObject Ui(string name, GameObject parent, float x, float y, float w, float h)
-        {
-            GameObject go = new GameObject(name);
-            RectTransform rt = go.AddComponent<RectTransform>();
-            if (parent != null)
-            {
-                rt.SetParent(parent.transform, false);
-            }
-            rt.position = new Vector3(x, y, 0);
-            rt.sizeDelta = new Vector2(w, h);
-            return go;
         }
 
         static void Box(GameObject go, Vector3 center, Vector3 size, bool trigger)

@@ -6,6 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using static Host.Session;
 
 namespace Host
 {
@@ -416,20 +417,6 @@ namespace Host
 
         static KeyValuePair<string, string> Pair(string key, string value) { return new KeyValuePair<string, string>(key, value); }
 
-        // A UI object: a RectTransform centred on screen pixel (x, y), w by h pixels, under parent.
-        static GameObject Ui(string name, GameObject parent, float x, float y, float w, float h)
-        {
-            GameObject go = new GameObject(name);
-            RectTransform rt = go.AddComponent<RectTransform>();
-            if (parent != null)
-            {
-                rt.SetParent(parent.transform, false);
-            }
-            rt.position = new Vector3(x, y, 0);
-            rt.sizeDelta = new Vector2(w, h);
-            return go;
-        }
-
         static RectTransform RT(GameObject go) { return (RectTransform)go.transform; }
 
         static TextMeshProUGUI Tmp(string name, GameObject parent, float x, float y, float w, float h, string text = "")
@@ -561,14 +548,16 @@ namespace Host
             }
         }
 
+        // The name without "(Clone)".
+        static string StripClone(string name)
+        {
+            return name.EndsWith("(Clone)") ? name.Substring(0, name.Length - "(Clone)".Length) : name;
+        }
+
         // The name without "(Clone)" and a trailing number.
         static string Base(string name)
         {
-            if (name.EndsWith("(Clone)"))
-            {
-                name = name.Substring(0, name.Length - "(Clone)".Length);
-            }
-            return name.TrimEnd('0', '1', '2', '3', '4', '5', '6', '7', '8', '9');
+            return StripClone(name).TrimEnd('0', '1', '2', '3', '4', '5', '6', '7', '8', '9');
         }
 
         static void Rename(Transform root, string name)
@@ -577,7 +566,7 @@ namespace Host
             {
                 return;
             }
-            string old = root.name.EndsWith("(Clone)") ? root.name.Substring(0, root.name.Length - "(Clone)".Length) : root.name;
+            string old = StripClone(root.name);
             foreach (Transform t in Descendants(root))
             {
                 if (t.name.StartsWith(old))

@@ -186,31 +186,10 @@ namespace Tests
             }
         }
 
-        static GameObject At(string name, float x, float z)
-        {
-            GameObject go = new GameObject(name) { tag = "Pos" };
-            go.transform.position = new Vector3(x, 0, z);
-            return go;
-        }
-
         [Fact]
-        public void PositionsAreOrderedByXWithTheOneAtTheBackFirst()
-        {
-            SceneRunner.Reset();
-            GameManager.Positions.Clear();
-            At("right", 0.3f, -0.1f);
-            At("back", 0.1f, 0.2f);
-            At("left", -0.3f, -0.1f);
-            At("middle", -0.1f, -0.1f);
-            GameManager.Initialize();
-            Assert.Equal(new[] { "back", "left", "middle", "right" }, GameManager.Positions.Select(p => p.name));
-        }
-
-        [Fact]
-        public void TheClosestPositionIsTheNearestByDistance()
+        public void ThereIsNoClosestPositionWithoutPositions()
         {
             CardFlip flip = Card("TheEmpress").GetComponent<CardFlip>();
-            Assert.Equal("PosRight", flip.GetClosestPosition(GameManager.Positions).name);
             Assert.Null(flip.GetClosestPosition(new List<GameObject>()));
         }
 

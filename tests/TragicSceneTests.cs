@@ -193,14 +193,14 @@ namespace Tests
         public void ANewGameAfterGivingUpPlaysItsFight()
         {
             CreateCharacter("Mage");
-            EnterFirstFight();
-            Run("key LeftControl LeftShift", "type ConsoleInput SetHealth 1", "key LeftControl LeftShift", "click EndTurnButton", "wait 600",
+            Run("key LeftControl LeftShift", "type ConsoleInput JumpTo Dungeon1", "wait 30", "type ConsoleInput StartEncounter LONE_GOBLIN", "wait 60",
+                "type ConsoleInput SetHealth 1", "key LeftControl LeftShift", "click EndTurnButton", "wait 600",
                 "link Defeat_RestoreGame", "link [Action]EndGame", "wait 60", "click GameEndClose");
             Run("click CasualToggle", "click NewGameButton", "link [Action]SelectClass_Rogue", "link SelectAName");
             Run("link " + Links()[0], "link [Action]SelectStartingGear", "click Item1Choose", "wait 2");
             EnterFirstFight();
-            string strike = session.Texts().First(t => Regex.IsMatch(t.Key, @"^Card\d+Name$") && t.Value == "Strike").Key;
-            Run("drag " + strike.Replace("Name", "") + " Enemy1", "wait 120");
+            Run("key LeftControl LeftShift", "type ConsoleInput AddCard WEAPON hand", "key LeftControl LeftShift");
+            Run("drag Card" + Data.CurrentEnemyEncounter.Hand.Count + " Enemy1", "wait 120");
             Assert.Equal("2/3", Text("Energy"));
         }
 

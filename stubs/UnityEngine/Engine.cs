@@ -93,7 +93,6 @@ namespace UnityEngine
             }
         }
 
-        public static bool GetKey(KeyCode key) { return keys.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
     }
 
@@ -111,24 +110,22 @@ namespace UnityEngine
         Mouse0 = 323, Mouse1, Mouse2
     }
 
-    /// <summary>Log lines go to standard error. Quiet silences Log and LogWarning; errors always show.</summary>
+    /// <summary>Log lines go to standard error. Quiet silences Log; errors always show.</summary>
     public static class Debug
     {
         public static bool Quiet;
 
-        public static void Log(object message) { Write("", message); }
-        public static void LogWarning(object message) { Write("warning: ", message); }
-        public static void LogError(object message) { Console.Error.WriteLine("error: " + message); }
-        public static void LogException(Exception exception) { Console.Error.WriteLine("exception: " + exception); }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-
-        static void Write(string kind, object message)
+        public static void Log(object message)
         {
             if (!Quiet)
             {
-                Console.Error.WriteLine(kind + message);
+                Console.Error.WriteLine(message);
             }
         }
+
+        public static void LogError(object message) { Console.Error.WriteLine("error: " + message); }
+        public static void LogException(Exception exception) { Console.Error.WriteLine("exception: " + exception); }
+        public static void DrawRay(Vector3 start, Vector3 dir) { }
     }
 
     /// <summary>The paths and version are settings; the defaults are the StreamingAssets folder beside the running

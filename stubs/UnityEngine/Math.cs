@@ -268,7 +268,6 @@ namespace UnityEngine
     {
         public const float PI = (float)Math.PI;
         public const float Infinity = float.PositiveInfinity;
-        public const float NegativeInfinity = float.NegativeInfinity;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
 
@@ -342,56 +341,10 @@ namespace UnityEngine
 
     public static class ColorUtility
     {
-        static readonly string[] names = { "red", "cyan", "blue", "darkblue", "lightblue", "purple", "yellow", "lime", "fuchsia", "white", "silver", "grey", "black", "orange", "brown", "maroon", "green", "olive", "navy", "teal", "aqua", "magenta" };
-        static readonly string[] values = { "FF0000", "00FFFF", "0000FF", "0000A0", "ADD8E6", "800080", "FFFF00", "00FF00", "FF00FF", "FFFFFF", "C0C0C0", "808080", "000000", "FFA500", "A52A2A", "800000", "008000", "808000", "000080", "008080", "00FFFF", "FF00FF" };
-
         public static string ToHtmlStringRGBA(Color color)
         {
             Color32 c = color;
             return string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", c.r, c.g, c.b, c.a);
-        }
-
-        // "#RGB", "#RGBA", "#RRGGBB", "#RRGGBBAA" or a colour name.
-        public static bool TryParseHtmlString(string htmlString, out Color color)
-        {
-            color = new Color(0, 0, 0, 1);
-            if (string.IsNullOrEmpty(htmlString))
-            {
-                return false;
-            }
-            string hex;
-            if (htmlString[0] == '#')
-            {
-                hex = htmlString.Substring(1);
-            }
-            else
-            {
-                int i = Array.IndexOf(names, htmlString.ToLowerInvariant());
-                if (i < 0)
-                {
-                    return false;
-                }
-                hex = values[i];
-            }
-            if (hex.Length == 3 || hex.Length == 4)
-            {
-                string wide = "";
-                foreach (char ch in hex)
-                {
-                    wide += new string(ch, 2);
-                }
-                hex = wide;
-            }
-            if ((hex.Length != 6 && hex.Length != 8) || !uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uint v))
-            {
-                return false;
-            }
-            if (hex.Length == 6)
-            {
-                v = (v << 8) | 0xFF;
-            }
-            color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
-            return true;
         }
     }
 

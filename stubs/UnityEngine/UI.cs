@@ -9,14 +9,7 @@ namespace UnityEngine
 
     public class CanvasRenderer : Component
     {
-        public Material material { get; private set; }
-        public Texture texture { get; private set; }
-
-        public void SetMaterial(Material material, Texture texture)
-        {
-            this.material = material;
-            this.texture = texture;
-        }
+        public void SetMaterial(Material material, Texture texture) { }
     }
 }
 

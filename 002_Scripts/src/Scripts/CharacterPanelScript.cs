@@ -21,11 +21,8 @@ namespace MINELIX.Tragic.Scripts
         /// </summary>
         public Enemy Enemy { get; set; }
 
-        public HighlightType Highlight { get; private set; } = HighlightType.None;
-
         public void SetHighlight(HighlightType highlight)
         {
-            this.Highlight = highlight;
             Image image = GetComponent<Image>();
             if (image == null)
             {
