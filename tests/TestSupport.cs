@@ -1,3 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Host;
+using MINELIX.Tragic.Model;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
@@ -6,4 +14,45 @@ namespace Tests
     /// one at a time.</summary>
     [CollectionDefinition("World", DisableParallelization = true)]
     public class WorldCollection { }
+
+    /// <summary>Tragic played from the screen the start builds; the saves go to a temp folder.</summary>
+    public abstract class TragicScreen : IDisposable
+    {
+        protected readonly string saves = Path.Combine(Path.GetTempPath(), "tragic-" + Guid.NewGuid().ToString("N"));
+        protected Session session;
+
+        protected TragicScreen()
+        {
+            Debug.Quiet = true;
+            Directory.CreateDirectory(saves);
+            Application.persistentDataPath = saves;
+        }
+
+        public void Dispose()
+        {
+            Application.persistentDataPath = null;
+            Directory.Delete(saves, true);
+        }
+
+        protected static GameData Data { get { return GameData.GetInstance(); } }
+
+        // Feeds the input lines: none may be refused, and no script may throw.
+        protected void Run(params string[] lines)
+        {
+            foreach (string line in lines)
+            {
+                Assert.DoesNotContain(session.Feed(line), l => l.StartsWith("no ") || l.StartsWith("? "));
+            }
+            Assert.Empty(SceneRunner.Errors);
+        }
+
+        protected string Text(string name) { return session.Texts().TryGetValue(name, out string text) ? text : null; }
+
+        // The link ids of the choices on screen.
+        protected List<string> Links()
+        {
+            return session.Texts().Where(t => t.Key.StartsWith("Choice")).OrderBy(t => int.Parse(t.Key.Substring(6)))
+                .Select(t => Regex.Match(t.Value, "<link=([^>]*)>").Groups[1].Value).ToList();
+        }
+    }
 }

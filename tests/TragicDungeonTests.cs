@@ -18,50 +18,21 @@ namespace Tests
     /// to a temp folder.
     /// </summary>
     [Collection("World")]
-    public class TragicDungeonTests : IDisposable
+    public class TragicDungeonTests : TragicScreen
     {
-        readonly string saves = Path.Combine(Path.GetTempPath(), "tragic-" + Guid.NewGuid().ToString("N"));
-        readonly Session session;
-
         public TragicDungeonTests()
         {
-            UnityEngine.Debug.Quiet = true;
-            Directory.CreateDirectory(saves);
-            Application.persistentDataPath = saves;
             session = Session.Start("tragic");
             Run("key LeftControl LeftShift");
         }
 
-        public void Dispose()
-        {
-            Application.persistentDataPath = null;
-            Directory.Delete(saves, true);
-        }
-
-        static GameData Data { get { return GameData.GetInstance(); } }
-
         static PlayerCharacter Player { get { return Data.MainPlayer; } }
-
-        void Run(params string[] lines)
-        {
-            foreach (string line in lines)
-            {
-                Assert.DoesNotContain(session.Feed(line), l => l.StartsWith("no ") || l.StartsWith("? "));
-            }
-            Assert.Empty(SceneRunner.Errors);
-        }
 
         // A debug console command, then time for the screen to settle.
         void Console(string command) { Run("type ConsoleInput " + command, "wait 40"); }
 
-        // The texts of the dialog lines on screen, and the link ids of the choices.
+        // The texts of the dialog lines on screen.
         string Dialog() { return string.Join("\n", session.Texts().Where(t => t.Key.StartsWith("Sister")).Select(t => t.Value)); }
-
-        List<string> Links()
-        {
-            return session.Texts().Where(t => t.Key.StartsWith("Choice")).OrderBy(t => int.Parse(t.Key.Substring(6)))
-                .Select(t => Regex.Match(t.Value, "<link=([^>]*)>").Groups[1].Value).ToList();
-        }
 
         int Count(string cardID) { return Player.PlayerDeck.Cards.OfType<PlayerCard>().Count(c => c.ID == cardID); }
 

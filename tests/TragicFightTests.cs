@@ -20,39 +20,14 @@ namespace Tests
     /// first dungeon; cards are dragged from the hand onto the character panels. The saves go to a temp folder.
     /// </summary>
     [Collection("World")]
-    public class TragicFightTests : IDisposable
+    public class TragicFightTests : TragicScreen
     {
-        readonly string saves = Path.Combine(Path.GetTempPath(), "tragic-" + Guid.NewGuid().ToString("N"));
-        readonly Session session;
-
         public TragicFightTests()
         {
-            Debug.Quiet = true;
-            Directory.CreateDirectory(saves);
-            Application.persistentDataPath = saves;
             session = Session.Start("tragic");
         }
 
-        public void Dispose()
-        {
-            Application.persistentDataPath = null;
-            Directory.Delete(saves, true);
-        }
-
-        static GameData Data { get { return GameData.GetInstance(); } }
-
         static EnemyEncounter Encounter { get { return Data.CurrentEnemyEncounter; } }
-
-        void Run(params string[] lines)
-        {
-            foreach (string line in lines)
-            {
-                Assert.DoesNotContain(session.Feed(line), l => l.StartsWith("no ") || l.StartsWith("? "));
-            }
-            Assert.Empty(SceneRunner.Errors);
-        }
-
-        string Text(string name) { return session.Texts().TryGetValue(name, out string text) ? text : null; }
 
         void Console(params string[] commands) { Run(commands.Select(c => "type ConsoleInput " + c).ToArray()); }
 

@@ -16,45 +16,9 @@ namespace Tests
     /// its input lines. The saves go to a temp folder.
     /// </summary>
     [Collection("World")]
-    public class TragicSceneTests : IDisposable
+    public class TragicSceneTests : TragicScreen
     {
-        readonly string saves = Path.Combine(Path.GetTempPath(), "tragic-" + Guid.NewGuid().ToString("N"));
-        Session session;
-
-        public TragicSceneTests()
-        {
-            Debug.Quiet = true;
-            Directory.CreateDirectory(saves);
-            Application.persistentDataPath = saves;
-        }
-
-        public void Dispose()
-        {
-            Application.persistentDataPath = null;
-            Directory.Delete(saves, true);
-        }
-
-        static GameData Data { get { return GameData.GetInstance(); } }
-
         void Start() { session = Session.Start("tragic"); }
-
-        void Run(params string[] lines)
-        {
-            foreach (string line in lines)
-            {
-                Assert.DoesNotContain(session.Feed(line), l => l.StartsWith("no ") || l.StartsWith("? "));
-            }
-            Assert.Empty(SceneRunner.Errors);
-        }
-
-        string Text(string name) { return session.Texts().TryGetValue(name, out string text) ? text : null; }
-
-        // The link ids of the choices on screen.
-        List<string> Links()
-        {
-            return session.Texts().Where(t => t.Key.StartsWith("Choice")).OrderBy(t => int.Parse(t.Key.Substring(6)))
-                .Select(t => Regex.Match(t.Value, "<link=([^>]*)>").Groups[1].Value).ToList();
-        }
 
         void Saved(string file, string text) { File.WriteAllText(Path.Combine(saves, file), text); }
 

@@ -15,23 +15,8 @@ namespace Tests
     /// Tragic's view scripts (issues 4, 5): a click on a dialog link, through the scene the start builds.
     /// </summary>
     [Collection("World")]
-    public class TragicViewTests : IDisposable
+    public class TragicViewTests : TragicScreen
     {
-        readonly string saves = Path.Combine(Path.GetTempPath(), "tragic-" + Guid.NewGuid().ToString("N"));
-
-        public TragicViewTests()
-        {
-            Debug.Quiet = true;
-            Directory.CreateDirectory(saves);
-            Application.persistentDataPath = saves;
-        }
-
-        public void Dispose()
-        {
-            Application.persistentDataPath = null;
-            Directory.Delete(saves, true);
-        }
-
         // An event that notes the links it is handed and answers with an entry of the chapter.
         class NotingEvent : IGameEvent
         {
@@ -49,7 +34,7 @@ namespace Tests
         [Fact]
         public void AClickedLinkGoesToTheFirstVisitLinkThenTheChaptersEntryThenTheEvent()
         {
-            Session session = Session.Start("tragic");
+            session = Session.Start("tragic");
             DialogControllerScript dialog = GameControllerScript.GetInstance().dialogController;
             dialog.LoadDialogSequence("Prologue");
             NotingEvent gameEvent = new NotingEvent();
