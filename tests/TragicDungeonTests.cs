@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Host;
 using MINELIX.Tragic.Controller;
 using MINELIX.Tragic.Model;

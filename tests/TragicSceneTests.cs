@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Host;
 using MINELIX.Tragic.IO;
 using MINELIX.Tragic.Model;
