@@ -108,11 +108,11 @@ namespace MINELIX.Tragic.Model.Component
                 {
                     result.IsEffectAppliedToPlayer |= user == player;
                     result.IsEffectAppliedToEnemy |= user != player;
-                    result.AddNarrative($"{who} {(user == player ? "gain" : "gains")} {finalAmount} {GetEffectNarrativeName(Effect)}.");
+                    result.AddNarrative($"{who} {(user == player ? "gain" : "gains")} {finalAmount} {RemoveEffect.GetEffectNarrativeName(Effect)}.");
                 }
                 else
                 {
-                    result.AddNarrative($"{who} already {(user == player ? "have" : "has")} {GetEffectNarrativeName(Effect)}.");
+                    result.AddNarrative($"{who} already {(user == player ? "have" : "has")} {RemoveEffect.GetEffectNarrativeName(Effect)}.");
                 }
             }
         }
@@ -208,13 +208,13 @@ namespace MINELIX.Tragic.Model.Component
                 {
                     enemy.Effects.Remove(CharacterEffectID.CounterEffect);
                 }
-                return $"You attempt to apply {GetEffectNarrativeName(Effect)} to the {enemy.Name}, but your attempt is countered.";
+                return $"You attempt to apply {RemoveEffect.GetEffectNarrativeName(Effect)} to the {enemy.Name}, but your attempt is countered.";
             }
 
             int applyAmount = ResolveAmount(enemy, result);
             if (!AddEffect(enemy, applyAmount, result))
             {
-                return $"The {enemy.Name} already has {GetEffectNarrativeName(Effect)}.";
+                return $"The {enemy.Name} already has {RemoveEffect.GetEffectNarrativeName(Effect)}.";
             }
             result.IsEffectAppliedToEnemy = true;
 
@@ -243,19 +243,7 @@ namespace MINELIX.Tragic.Model.Component
                 InRecursion = false;
             }
 
-            return $"You apply {applyAmount} {GetEffectNarrativeName(Effect)} to the {enemy.Name}.";
-        }
-
-        private string GetEffectNarrativeName(CharacterEffect effect)
-        {
-            if (effect.ID == CharacterEffectID.PhysicalDamageOverTime)
-            {
-                return "Wound";
-            }
-            else
-            {
-                return effect.Name;
-            }
+            return $"You apply {applyAmount} {RemoveEffect.GetEffectNarrativeName(Effect)} to the {enemy.Name}.";
         }
     }
 }

@@ -247,7 +247,7 @@ namespace MINELIX.Tragic.Model.Component
             return finalResult;
         }
 
-        private string GetEffectNarrativeName(CharacterEffect effect)
+        internal static string GetEffectNarrativeName(CharacterEffect effect)
         {
             if (effect.ID == CharacterEffectID.PhysicalDamageOverTime)
             {
