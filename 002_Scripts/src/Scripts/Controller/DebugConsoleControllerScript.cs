@@ -255,6 +255,7 @@ namespace MINELIX.Tragic.Controller
                 CreateDebugCharacter();
                 game_controller.characterSheetController.ShowCharacterSheet();
                 game_controller.encounterController.ShowEncounterUI();
+                game_controller.dialogController.LoadDialogSequenceForCurrentLocation();
                 game_controller.StartCurrentEvent();
             }
         }
@@ -277,10 +278,12 @@ namespace MINELIX.Tragic.Controller
             }
             else if (loc == DebugStartLocation.Tutorial)
             {
+                game_controller.dialogController.LoadDialogSequence("Prologue");
                 game_controller.tutorialController.StartTutorial();
             }
             else if (loc == DebugStartLocation.TutorialEpilogue)
             {
+                game_controller.dialogController.LoadDialogSequence("Prologue");
                 game_controller.dialogController.ShowDialogEntry("TutorialStory_02");
             }
             else if (loc == DebugStartLocation.Chapter1)
@@ -534,6 +537,7 @@ namespace MINELIX.Tragic.Controller
             if (parameters.Length < 2 || int.TryParse(parameters[1], out defenseAmount) == false)
             {
                 Debug.Log("Debug Command SetDefense needs to provide a defense amount parameter");
+                return;
             }
 
             DamageType type = DamageType.Both;
@@ -571,6 +575,7 @@ namespace MINELIX.Tragic.Controller
             if (parameters.Length < 2 || int.TryParse(parameters[1], out defenseAmount) == false)
             {
                 Debug.Log("Debug Command SetEnemyDefense needs to provide a defense amount parameter");
+                return;
             }
 
             DamageType type = DamageType.Both;
@@ -706,12 +711,12 @@ namespace MINELIX.Tragic.Controller
 
             switch(parameters[1].ToLowerInvariant())
             {
-                case "neck": player.Unequip(ItemSlot.Neck); return;
-                case "wrist": player.Unequip(ItemSlot.Wrist); return;
-                case "finger": player.Unequip(ItemSlot.Finger); return;
-                case "waist": player.Unequip(ItemSlot.Waist); return;
-                case "foot": player.Unequip(ItemSlot.Foot); return;
-                case "head": player.Unequip(ItemSlot.Head); return;
+                case "neck": player.Unequip(ItemSlot.Neck); break;
+                case "wrist": player.Unequip(ItemSlot.Wrist); break;
+                case "finger": player.Unequip(ItemSlot.Finger); break;
+                case "waist": player.Unequip(ItemSlot.Waist); break;
+                case "foot": player.Unequip(ItemSlot.Foot); break;
+                case "head": player.Unequip(ItemSlot.Head); break;
                 default:
                     // Check to see if we're trying to remove an inventory item
                     if (game_data.ItemPool.ContainsKey(parameters[1]))
@@ -896,6 +901,7 @@ namespace MINELIX.Tragic.Controller
             if (parameters.Length > 1)
             {
                 gameData.ID = parameters[1];
+                System.IO.File.WriteAllText(System.IO.Path.Combine(Application.persistentDataPath, "Latest.txt"), gameData.ID);
             }
 
             Debug.Log($"Loading game with ID {gameData.ID}");
