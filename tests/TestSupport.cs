@@ -46,6 +46,15 @@ namespace Tests
             Assert.Empty(SceneRunner.Errors);
         }
 
+        // Debug console commands (the console is open), each with time for the screen to settle.
+        protected void Console(params string[] commands)
+        {
+            foreach (string command in commands)
+            {
+                Run("type ConsoleInput " + command, "wait 40");
+            }
+        }
+
         protected string Text(string name) { return session.Texts().TryGetValue(name, out string text) ? text : null; }
 
         // The link ids of the choices on screen.

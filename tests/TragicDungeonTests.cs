@@ -26,9 +26,6 @@ namespace Tests
 
         static PlayerCharacter Player { get { return Data.MainPlayer; } }
 
-        // A debug console command, then time for the screen to settle.
-        void Console(string command) { Run("type ConsoleInput " + command, "wait 40"); }
-
         // The texts of the dialog lines on screen.
         string Dialog() { return string.Join("\n", session.Texts().Where(t => t.Key.StartsWith("Sister")).Select(t => t.Value)); }
 

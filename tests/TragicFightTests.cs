@@ -28,8 +28,6 @@ namespace Tests
 
         static EnemyEncounter Encounter { get { return Data.CurrentEnemyEncounter; } }
 
-        void Console(params string[] commands) { Run(commands.Select(c => "type ConsoleInput " + c).ToArray()); }
-
         void Fight(string encounterID)
         {
             Run("key LeftControl LeftShift");

@@ -4,7 +4,10 @@ using System.IO;
 using System.Linq;
 using Host;
 using MINELIX.Tragic.IO;
+using MINELIX.Tragic.IO.Save;
 using MINELIX.Tragic.Model;
+using MINELIX.Tragic.Model.Events;
+using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
 
@@ -135,6 +138,22 @@ namespace Tests
             Assert.Null(Text("DeckHeader"));
         }
 
+        // Entering a dungeon saves the run under its ID, as the chapter's start and as the latest save.
+        [Fact]
+        public void EnteringTheFirstDungeonSavesTheRun()
+        {
+            CreateCharacter("Rogue");
+            Run("link [Action]StartFirstDungeon");
+            Assert.Equal(Data.ID, File.ReadAllText(Path.Combine(saves, "Latest.txt")));
+            foreach (string save in new[] { "_C1.json", "_X.json" })
+            {
+                var saved = JsonConvert.DeserializeObject<GameDataSave>(File.ReadAllText(Path.Combine(saves, Data.ID + save)));
+                Assert.Equal(Data.MainPlayer.Name, saved.MainPlayer.Name);
+                Assert.Equal(PlayerClass.Rogue, saved.MainPlayer.Class);
+                Assert.Equal(new GameLocation(GameChapter.Chapter1, DungeonSection.First), saved.CurrentLocation);
+            }
+        }
+
         [Fact]
         public void EnteringTheFirstDungeonStartsTheFirstFight()
         {
@@ -165,6 +184,18 @@ namespace Tests
             Run("key LeftControl LeftShift", "type ConsoleInput AddCard WEAPON hand", "key LeftControl LeftShift");
             Run("drag Card" + Data.CurrentEnemyEncounter.Hand.Count + " Enemy1", "wait 120");
             Assert.Equal("2/3", Text("Energy"));
+        }
+
+        // Back on the title screen the next run starts with no encounter used and no quick story placed.
+        [Fact]
+        public void TheTitleScreenForgetsTheLastRunsEncountersAndStories()
+        {
+            Start();
+            Data.EncounterPool.Values.ToList().ForEach(e => e.IsUsed = true);
+            QuickStoryEvent.AllQuickStories.Values.ToList().ForEach(s => s.IsPlaced = true);
+            Start();
+            Assert.DoesNotContain(Data.GetEncounterGroup(new GameLocation(GameChapter.Chapter1, DungeonSection.First)).EnemyEncounters.Values, e => e.IsUsed);
+            Assert.DoesNotContain(QuickStoryEvent.AllQuickStories.Values, s => s.IsPlaced);
         }
 
         [Fact]

@@ -106,6 +106,15 @@ namespace MINELIX.Tragic.Model
             GameData.Instance.EnemyPool = oldInstance.EnemyPool;
             GameData.Instance.ItemPool = oldInstance.ItemPool;
             GameData.Instance.PlayerCardPool = oldInstance.PlayerCardPool;
+            // A new run: the shared pools forget the last run's encounters and stories
+            foreach (GameChapter chapter in Enum.GetValues(typeof(GameChapter)))
+            {
+                GameData.Instance.ClearEncounterUses(chapter);
+            }
+            foreach (QuickStoryEvent story in QuickStoryEvent.AllQuickStories.Values)
+            {
+                story.IsPlaced = false;
+            }
             GameData.Instance.EventMap = GameEventMap.GenerateEventMap(GameData.Instance.GameRandom);
         }
 
