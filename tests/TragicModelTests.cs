@@ -42,7 +42,6 @@ namespace Tests
 
             GameData.ResetInstance();
             data = GameData.GetInstance();
-            data.ClearEncounterUses(GameChapter.Chapter1);   // the pools (and their used flags) outlive a reset
             var player = data.MainPlayer;
             player.Equip(data.ItemPool["BASE_ARMOR"]);
             player.Equip(data.ItemPool["B_WEAPON_1"]);
