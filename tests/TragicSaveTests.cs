@@ -114,7 +114,7 @@ namespace Tests
             Assert.Equal("9/3", Text("Energy"));
 
             Console("AddEnemy", "SetDefense 5 arcane", "ApplyEffect BERSERKER 3 player");
-            Assert.Equal(fight.Enemies[0].Name, Text("Enemy2Name"));
+            Assert.Equal(fight.Enemies[0].Name, Text($"Enemy{fight.Enemies.Count}Name"));
             Assert.Equal("5", Text("PlayerArcane"));
             Assert.Equal("0", Text("PlayerPhysical"));
             Assert.Equal(3, Data.MainPlayer.Effects.Values.Single().ApplicationCount);
