@@ -265,7 +265,7 @@ namespace Tests
         }
 
         [Fact]
-        public void EachBossLeadsToTheNextChapterAndTheLastOneToTheFinaleTheEndAndTheTitle()
+        public void EachBossLeadsToTheNextChapterAndTheLastOneToTheFinaleWhichContinueShowsAgainTheEndAndTheTitle()
         {
             Console("JumpTo Dungeon1");
             Console("JumpTo 1 4 0");
@@ -282,6 +282,9 @@ namespace Tests
             Run("link [Action]EnterFinalBoss", "wait 60");
             WinFight();
             Assert.Equal(GameChapter.Finale, Data.CurrentLocation.Chapter);
+            session = Session.Start("tragic");
+            Run("click ContinueButton", "wait 100");
+            Assert.Equal(new[] { "Finale_OneMoreThing" }, Links());
             Run("link Finale_OneMoreThing");
             Assert.Equal(new[] { "Finale_End", "Finale_Philosophy" }, Links());
             Run("link Finale_Philosophy", "link Finale_OneMoreThing", "link Finale_End", "link [Action]EndGame", "wait 60");

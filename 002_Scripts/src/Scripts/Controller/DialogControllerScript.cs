@@ -68,6 +68,10 @@ namespace MINELIX.Tragic.Controller
                     LoadDialogSequence("Chapter3");
                     break;
 
+                case GameChapter.Finale:
+                    LoadDialogSequence("Finale");
+                    break;
+
                 default:
                     throw new Exception("Tried to load the dialog seqeunce for an unsupported location.");
             }

@@ -506,6 +506,11 @@ namespace MINELIX.Tragic.Controller
 
         public void StartCurrentEvent()
         {
+            if (Data.CurrentLocation.Chapter == GameChapter.Finale)
+            {
+                this.dialogController.ShowInitialDialogEntry();
+                return;
+            }
             if (Data.CurrentEventTriple == null && 
                 Data.CurrentLocation.Section != DungeonSection.FinalBoss)
             {
