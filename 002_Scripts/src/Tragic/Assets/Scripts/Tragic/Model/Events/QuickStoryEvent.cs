@@ -678,7 +678,7 @@ namespace MINELIX.Tragic.Model.Events
             {
                 GameData data = GameData.GetInstance();
 
-                data.MainPlayer.AddToDeck(selectedCards[0]);
+                data.MainPlayer.AddToDeck(new PlayerCard(selectedCards[0]));
 
                 ret.AddNarrative(
                     string.Format(
