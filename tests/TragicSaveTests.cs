@@ -156,6 +156,9 @@ namespace Tests
             Assert.Equal("20/70", Text("PlayerHitPoints"));
             Assert.Equal("ALPHA", File.ReadAllText(SaveFile("Latest.txt")));
             Assert.Contains("[Action]EnterGameMapLocation_Eggs", Links());
+
+            Console("LoadGame NOPE");
+            Assert.Equal("ALPHA", File.ReadAllText(SaveFile("Latest.txt")));
         }
 
         // A mistake the console checks for prints its message and leaves the game and the screen as they were.

@@ -3,6 +3,7 @@ namespace MINELIX.Tragic.Controller
     using System;
     using System.Collections;
     using System.Collections.Generic;
+    using System.IO;
     using System.Linq;
     using UnityEngine;
     using MINELIX.Tragic.Encounter;
@@ -900,8 +901,20 @@ namespace MINELIX.Tragic.Controller
 
             if (parameters.Length > 1)
             {
+                if (!new FileInfo(string.Format("{0}{1}_X.json", gameController.GetFileBasePath(), parameters[1])).Exists)
+                {
+                    Debug.Log("Debug Command 'LoadGame' failed - no save with ID " + parameters[1]);
+                    return;
+                }
                 gameData.ID = parameters[1];
-                System.IO.File.WriteAllText(System.IO.Path.Combine(Application.persistentDataPath, "Latest.txt"), gameData.ID);
+                using (FileStream s = new FileInfo(
+                    string.Format("{0}Latest.txt",
+                        gameController.GetFileBasePath())
+                    ).Open(FileMode.Create, FileAccess.Write))
+                using (StreamWriter writer = new StreamWriter(s))
+                {
+                    writer.Write(gameData.ID);
+                }
             }
 
             Debug.Log($"Loading game with ID {gameData.ID}");

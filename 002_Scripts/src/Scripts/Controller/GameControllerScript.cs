@@ -460,7 +460,7 @@ namespace MINELIX.Tragic.Controller
             }
         }
 
-        private string GetFileBasePath()
+        public string GetFileBasePath()
         {
             return string.Format("{0}{1}",
                 Application.persistentDataPath,
