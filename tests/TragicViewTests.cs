@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Tragic's view scripts (issues 4, 5): a click on a dialog link, through the scene the start builds.
+    /// Tragic's view scripts (issues 4, 5, 11): a click on a dialog link, the deck display's card texts, through the scene the start builds.
     /// </summary>
     [Collection("World")]
     public class TragicViewTests : TragicScreen
@@ -55,6 +55,21 @@ namespace Tests
             Assert.Equal("TutorialStory_01", Click("Right"));
             Assert.Equal(new[] { "Right" }, gameEvent.Links);
             Assert.Empty(SceneRunner.Errors);
+        }
+
+        [Fact]
+        public void TheDeckShowsACardsTextFromItsComponentsAfterMirrorsReversesIt()
+        {
+            session = Session.Start("tragic");
+            Run("key LeftControl LeftShift");
+            Console("JumpTo Dungeon1", "AddCard SH_QUICK_STAB", "StartQuickStory MIRRORS");
+            Run("link [QuickStory]MIRRORS.MIRROR", "wait 40");
+            Console("ViewDeck player");
+            Dictionary<string, string> texts = session.Texts();
+            string CardText(string name) { return texts[texts.First(t => t.Key.StartsWith("DeckCard") && t.Value == name).Key.Replace("Name", "Text")]; }
+
+            Assert.Equal("Deal 6 arcane damage", CardText("Quick Stab"));
+            Assert.Equal("Attack with your Weapon", CardText("Strike"));
         }
     }
 }
