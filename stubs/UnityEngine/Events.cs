@@ -6,7 +6,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     [Serializable]
@@ -47,13 +46,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) { Add(call); }
         public void Invoke(T0 arg0) { InvokeAll(arg0); }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) { Add(call); }
-        public void Invoke(T0 arg0, T1 arg1) { InvokeAll(arg0, arg1); }
     }
 
     [Serializable]

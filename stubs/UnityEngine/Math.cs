@@ -14,9 +14,6 @@ namespace UnityEngine
             this.y = y;
         }
 
-        public static Vector2 zero { get { return new Vector2(0, 0); } }
-        public static Vector2 one { get { return new Vector2(1, 1); } }
-
         public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
 
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
@@ -375,9 +372,6 @@ namespace UnityEngine
             normalValue = inNormal.normalized;
             distanceValue = -Vector3.Dot(normalValue, inPoint);
         }
-
-        public Vector3 normal { get { return normalValue; } }
-        public float distance { get { return distanceValue; } }
 
         // True when the ray meets the plane in front of its origin; enter is the distance along the ray.
         public bool Raycast(Ray ray, out float enter)

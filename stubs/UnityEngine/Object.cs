@@ -155,18 +155,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public Component GetComponent(Type type)
-        {
-            foreach (Component c in components)
-            {
-                if (type.IsInstanceOfType(c))
-                {
-                    return c;
-                }
-            }
-            return null;
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> found = new List<T>();
@@ -276,13 +264,9 @@ namespace UnityEngine
 
         public T GetComponent<T>() { return gameObjectValue.GetComponent<T>(); }
 
-        public Component GetComponent(Type type) { return gameObjectValue.GetComponent(type); }
-
         public T[] GetComponents<T>() { return gameObjectValue.GetComponents<T>(); }
 
         public T GetComponentInChildren<T>() { return gameObjectValue.GetComponentInChildren<T>(); }
-
-        public T GetComponentInChildren<T>(bool includeInactive) { return gameObjectValue.GetComponentInChildren<T>(includeInactive); }
 
         public T GetComponentInParent<T>() { return gameObjectValue.GetComponentInParent<T>(); }
     }

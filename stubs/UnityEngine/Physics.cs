@@ -51,19 +51,13 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
         public float distance { get; internal set; }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+    public enum ForceMode { Impulse = 1 }
 
     [Flags]
-    public enum RigidbodyConstraints
-    {
-        None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32,
-        FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
-    }
+    public enum RigidbodyConstraints { None = 0, FreezeRotation = 112 }
 
     public class Collider : Component
     {
@@ -215,15 +209,13 @@ namespace UnityEngine
 
         public void AddForce(Vector3 force, ForceMode mode)
         {
-            velocity += mode == ForceMode.Impulse ? force / mass : mode == ForceMode.VelocityChange ? force
-                : mode == ForceMode.Force ? force / mass * Time.deltaTime : force * Time.deltaTime;
+            velocity += force / mass;
         }
 
         public void AddRelativeTorque(float x, float y, float z, ForceMode mode)
         {
             Vector3 world = transform.rotation * new Vector3(x, y, z);
-            angularVelocity += mode == ForceMode.Impulse ? world / mass : mode == ForceMode.VelocityChange ? world
-                : mode == ForceMode.Force ? world / mass * Time.deltaTime : world * Time.deltaTime;
+            angularVelocity += world / mass;
         }
 
         internal void Integrate(List<Rigidbody> bodies)
@@ -234,9 +226,6 @@ namespace UnityEngine
                 velocity = Vector3.zero;
             }
             velocity += new Vector3(0, -9.81f, 0) * Time.deltaTime;
-            if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) velocity.x = 0;
-            if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) velocity.y = 0;
-            if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) velocity.z = 0;
             if ((constraints & RigidbodyConstraints.FreezeRotation) != 0)
             {
                 angularVelocity = Vector3.zero;
@@ -301,12 +290,12 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
 
         static readonly HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
-        static GameObject mouseOver, mouseDown;
+        static GameObject mouseDown;
 
         internal static void Reset()
         {
             touching.Clear();
-            mouseOver = mouseDown = null;
+            mouseDown = null;
         }
 
         static List<Collider> Colliders()
@@ -323,8 +312,6 @@ namespace UnityEngine
         }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray, out hitInfo, Mathf.Infinity, DefaultRaycastLayers); }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { return Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers); }
 
         // The nearest hit; triggers are hit too, as Unity's default is.
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
@@ -351,7 +338,7 @@ namespace UnityEngine
             {
                 if ((layerMask & (1 << c.gameObject.layer)) != 0 && c.Raycast(ray, out float distance) && distance <= maxDistance)
                 {
-                    hits.Add(new RaycastHit { collider = c, distance = distance, point = ray.GetPoint(distance) });
+                    hits.Add(new RaycastHit { collider = c, distance = distance });
                 }
             }
             return hits.ToArray();
@@ -413,8 +400,8 @@ namespace UnityEngine
             }
         }
 
-        // OnMouseOver/Enter/Exit on the nearest non-trigger collider under the mouse; OnMouseDown, OnMouseDrag and
-        // OnMouseUp (left button) on the one that got the press.
+        // OnMouseOver on the nearest non-trigger collider under the mouse; OnMouseDrag and OnMouseUp (left button) on
+        // the one that got the press.
         internal static void SendMouseEvents()
         {
             Camera camera = Camera.main;
@@ -435,26 +422,15 @@ namespace UnityEngine
             if (Input.GetMouseButtonDown(0))
             {
                 mouseDown = over;
-                Send(mouseDown, "OnMouseDown");
             }
             else if (Input.GetMouseButtonUp(0))
             {
                 Send(mouseDown, "OnMouseUp");
-                if (mouseDown != null && mouseDown == over)
-                {
-                    Send(mouseDown, "OnMouseUpAsButton");
-                }
                 mouseDown = null;
             }
             else if (Input.GetMouseButton(0))
             {
                 Send(mouseDown, "OnMouseDrag");
-            }
-            if (over != mouseOver)
-            {
-                Send(mouseOver, "OnMouseExit");
-                Send(over, "OnMouseEnter");
-                mouseOver = over;
             }
             Send(over, "OnMouseOver");
         }

@@ -100,12 +100,6 @@ namespace UnityEngine
             set { localPositionValue = value; }
         }
 
-        public Quaternion localRotation
-        {
-            get { return localRotationValue; }
-            set { localRotationValue = value; }
-        }
-
         public Vector3 localScale
         {
             get { return localScaleValue; }
@@ -233,7 +227,5 @@ namespace UnityEngine
         public Vector2 center { get { return new Vector2(x + width / 2, y + height / 2); } }
 
         public bool Contains(Vector2 point) { return point.x >= xMin && point.x <= xMax && point.y >= yMin && point.y <= yMax; }
-
-        public override string ToString() { return "(x:" + x + ", y:" + y + ", width:" + width + ", height:" + height + ")"; }
     }
 }
