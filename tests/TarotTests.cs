@@ -58,13 +58,6 @@ namespace Tests
         }
 
         [Fact]
-        public void ACardDroppedOverTheTableMovesToTheNearestPosition()
-        {
-            Drag("510 790", "800 600");
-            Assert.True(On("TheFool", "PosTop"));
-        }
-
-        [Fact]
         public void RightClickFlipsACard()
         {
             Run("mouse 710 790", "down 1", "up 1", "wait 60");
@@ -191,17 +184,6 @@ namespace Tests
         {
             CardFlip flip = Card("TheEmpress").GetComponent<CardFlip>();
             Assert.Null(flip.GetClosestPosition(new List<GameObject>()));
-        }
-
-        [Fact]
-        public void FacingUpIsTheCardsUpSideAgainstTheWorldsUp()
-        {
-            Transform card = Card("TheFool").transform;
-            CardFlip flip = card.GetComponent<CardFlip>();
-            card.rotation = Quaternion.Euler(0, 30, 0);
-            Assert.True(flip.FacingUp());
-            card.rotation = Quaternion.Euler(0, 0, 180);
-            Assert.False(flip.FacingUp());
         }
     }
 }

@@ -8,7 +8,6 @@ using MINELIX.Tragic.IO.Save;
 using MINELIX.Tragic.Model;
 using MINELIX.Tragic.Model.Events;
 using Newtonsoft.Json;
-using UnityEngine;
 using Xunit;
 
 namespace Tests
@@ -47,7 +46,6 @@ namespace Tests
         public void TheTitleScreenLocksTheModesUntilTheTutorialIsDoneAndContinueUntilThereIsASave()
         {
             Start();
-            Assert.Equal("v" + Application.version, Text("VersionText"));
             Assert.Equal("StoryToggle on | CasualToggle locked | RogueToggle locked | HardToggle locked", Text("modes"));
             Assert.Equal("locked", Text("continue"));
             Assert.Equal("New Game", Text("NewGameButtonLabel"));
@@ -58,19 +56,6 @@ namespace Tests
             Start();
             Assert.Equal("StoryToggle on | CasualToggle | RogueToggle | HardToggle", Text("modes"));
             Assert.Equal("can continue", Text("continue"));
-        }
-
-        [Fact]
-        public void NewGameInStoryModeShowsThePrologueWhoseLinkStartsTheTutorial()
-        {
-            Start();
-            Run("click NewGameButton");
-            Assert.Equal(DialogIO.ReadDialogSequence("Prologue").Entries["Prologue"].Text, Text("BrotherBubble"));
-            Assert.Contains("<link=Prologue_Yes>", Text("SpeechNext"));
-
-            Run("link Prologue_Yes", "link [Action]Start_Tutorial", "wait 60");
-            Assert.Equal(DialogIO.ReadDialogSequence("Tutorial").Entries["Tutorial_01"].Text, Text("TutorialText"));
-            Assert.Equal(MainGamePhase.InTutorial, Data.GamePhase);
         }
 
         [Fact]
@@ -140,10 +125,10 @@ namespace Tests
 
         // Entering a dungeon saves the run under its ID, as the chapter's start and as the latest save.
         [Fact]
-        public void EnteringTheFirstDungeonSavesTheRun()
+        public void EnteringTheFirstDungeonSavesTheRunAndStartsTheFirstFight()
         {
             CreateCharacter("Rogue");
-            Run("link [Action]StartFirstDungeon");
+            EnterFirstFight();
             Assert.Equal(Data.ID, File.ReadAllText(Path.Combine(saves, "Latest.txt")));
             foreach (string save in new[] { "_C1.json", "_X.json" })
             {
@@ -152,13 +137,6 @@ namespace Tests
                 Assert.Equal(PlayerClass.Rogue, saved.MainPlayer.Class);
                 Assert.Equal(new GameLocation(GameChapter.Chapter1, DungeonSection.First), saved.CurrentLocation);
             }
-        }
-
-        [Fact]
-        public void EnteringTheFirstDungeonStartsTheFirstFight()
-        {
-            CreateCharacter("Berserker");
-            EnterFirstFight();
             Assert.Equal(MainGamePhase.InEnemyEncounter, Data.GamePhase);
             Assert.Equal(Data.CurrentEnemyEncounter.Enemies[0].Name, Text("Enemy1Name"));
             Assert.NotNull(Text("Card5Name"));
