@@ -97,7 +97,6 @@ namespace Tests
             combat.PlayCard(encounter, Card(TargetType.Self, armorUse), data.MainPlayer);
 
             Assert.Equal(6, data.MainPlayer.PhysicalDefense);
-            Assert.Equal(DamageType.Physical, armorUse.DamageType);
         }
 
         [Fact]

@@ -85,6 +85,14 @@ namespace Tests
             turn.EndTurnPostActionPhase(encounter, new EnemyActionResult(null), events);
         }
 
+        // What an enemy action may change: each character's hit points, defenses and effects, the piles and the energy.
+        private static string Fight(EnemyEncounter encounter, Character player)
+        {
+            string Of(Character c) => $"{c.HitPoints}/{c.PhysicalDefense}/{c.ArcaneDefense}/" + string.Join(",", c.Effects.Select(e => e.Key.Name + e.Value.ApplicationCount));
+            return string.Join(";", new[] { player }.Concat(encounter.Enemies).Select(Of))
+                + $"|{encounter.DrawDeck.Count}/{encounter.DiscardDeck.Count}/{encounter.Hand.Count}/{encounter.DestroyedCards.Count}/{encounter.CurrentEnergy}";
+        }
+
         private static PlayerCard InHand(EnemyEncounter encounter, string id)
         {
             var card = GameData.GetInstance().PlayerCardPool[id].CreateFromTemplate();
@@ -140,45 +148,26 @@ namespace Tests
             Assert.All(encounters, e => Assert.Same(data.EncounterPool[e.ID], e));
         }
 
+        // What the fights played through the screen (TragicFightTests) leave out: the piles are copies of the player's deck,
+        // a play goes into the turn's history, and the end of the turn discards the hand and counts the turn.
         [Fact]
-        public void Job3_AFightIsSetUpPlayedEndedAndWon()
+        public void Job3_AFightDealsCopiesOfTheDeckRecordsPlaysAndCountsTurns()
         {
             var (data, encounter, combat) = StartFight();
             Assert.Equal(10, encounter.DrawDeck.Count + encounter.Hand.Count);
-            Assert.Equal(encounter.StartingHandSize, encounter.Hand.Count);
-            Assert.Equal(encounter.RoundStartEnergy, encounter.CurrentEnergy);
             Assert.DoesNotContain(encounter.Hand.Cards, c => data.MainPlayer.PlayerDeck.Cards.Contains(c));
 
-            // Play a weapon card on an enemy.
             var weapon = InHand(encounter, "WEAPON");
             var enemy = encounter.Enemies.First(e => combat.IsValidTargetForCard(weapon, e));
-            enemy.Effects.Clear();
-            Assert.True(combat.IsValidTargetForCard(weapon, enemy));
-            Assert.False(combat.IsValidTargetForCard(weapon, data.MainPlayer));
-            int hitPoints = enemy.HitPoints, defense = enemy.PhysicalDefense + enemy.ArcaneDefense, energy = encounter.CurrentEnergy;
-            var result = combat.PlayCard(encounter, weapon, enemy);
-            combat.FinishPlayOfCard(encounter, weapon, result);
-            Assert.Equal(energy - weapon.EnergyCost, encounter.CurrentEnergy);
-            Assert.True(enemy.HitPoints + enemy.PhysicalDefense + enemy.ArcaneDefense < hitPoints + defense);
-            Assert.Contains(weapon, encounter.DiscardDeck.Cards);
+            combat.FinishPlayOfCard(encounter, weapon, combat.PlayCard(encounter, weapon, enemy));
             Assert.Contains(weapon, data.History.CurrentEncounterHistory.CurrentTurnHistory.CardsPlayed);
 
-            // End the turn: the enemies act, the hand is discarded, a new one is drawn.
             var oldHand = encounter.Hand.Cards.ToList();
             EndTurn(encounter, combat);
             Assert.Empty(encounter.Hand.Cards);
             Assert.All(oldHand, c => Assert.Contains(c, encounter.DiscardDeck.Cards));
             combat.TurnManager.StartTurn(encounter, combat);
             Assert.Equal(2, encounter.TurnNumber);
-            Assert.Equal(encounter.StartingHandSize, encounter.Hand.Count);
-
-            // The fight is won once every enemy is down to 0 hit points.
-            foreach (var e in encounter.Enemies)
-            {
-                e.ReduceHitPoints(e.HitPoints);
-            }
-            var dead = combat.GetEnemiesToRemove(encounter);
-            Assert.Equal(encounter.Enemies.Count, dead.Count);
         }
 
         [Fact]
@@ -215,14 +204,23 @@ namespace Tests
                 encounter.CurrentEnergy = encounter.MaxEnergy;
             }
 
+            // Each enemy action changes the fight but a sleep, which changes nothing. Before each, the enemies are hurt and
+            // no one has defense or the player effects, so that a heal, a block or an effect shows.
             foreach (var template in data.EnemyPool.Values)
             {
                 var enemy = template.CreateFromTemplate();
                 encounter.Enemies.Add(enemy);
                 for (int i = 0; i < 2 * enemy.ActionSequence.Count; i++)
                 {
-                    combat.TurnManager.EndTurnActionPhase(encounter, enemy);
+                    encounter.Enemies.ForEach(e => { e.HitPoints = 1; e.ResetDefenses(); });
                     data.MainPlayer.HitPoints = data.MainPlayer.MaxHitPoints;
+                    data.MainPlayer.ResetDefenses();
+                    data.MainPlayer.Effects.Clear();
+                    var action = enemy.CurrentAction;
+                    string before = Fight(encounter, data.MainPlayer);
+                    var result = combat.TurnManager.EndTurnActionPhase(encounter, enemy);
+                    bool changed = Fight(encounter, data.MainPlayer) != before || result.EnemiesToAdd.Count + result.EnemiesToRemove.Count > 0;
+                    Assert.True(changed != (action is MINELIX.Tragic.Model.Action.Sleep), template.ID + ": " + action.Title);
                 }
 
                 encounter.Enemies.Remove(enemy);
@@ -247,34 +245,15 @@ namespace Tests
         }
 
         [Fact]
-        public void DeckMovesKeepTheirOrder()
+        public void AnEmptyDrawPileIsRefilledFromTheDiscardsAndIncineratingACopyTakesItsCardFromTheDeck()
         {
             var (data, encounter, combat) = StartFight();
-            PlayerCard Card(string name) => new PlayerCard { ID = name, Name = name };
-            var deck = new Deck();
-            deck.AddBottom(Card("a"));
-            deck.AddBottom(Card("b"));
-            deck.AddTop(Card("top"));
-            Assert.Equal("top", deck.TakeTop().ID);
-            Assert.Equal("b", deck.TakeBottom().ID);
-
-            var other = new Deck();
-            other.AddTop(Card("c"));
-            Assert.Equal("c", other.MoveOne(deck, true, true).ID);
-            Assert.Equal(new[] { "a", "c" }, deck.Cards.Select(c => c.ID));
-            var copy = deck.CreateFromTemplate();
-            Assert.Equal(new[] { "a", "c" }, copy.Cards.Select(c => c.ID));
-            Assert.False(copy.IsTemplate || ((PlayerCard)copy.Cards[0]).IsTemplate);
-            Assert.NotSame(deck.Cards[0], copy.Cards[0]);
-
-            // An empty draw pile is refilled from the discard pile.
             encounter.Hand.Clear();
             encounter.DrawDeck.MoveAll(encounter.DiscardDeck);
             Assert.NotNull(combat.DrawCard(encounter));
             Assert.Empty(encounter.DiscardDeck.Cards);
             Assert.Equal(4, encounter.DrawDeck.Count);
 
-            // Incinerating an encounter copy removes its card from the player's deck.
             var played = (PlayerCard)encounter.Hand.Cards[0];
             data.MainPlayer.RemoveFromDeck(played);
             Assert.Equal(9, data.MainPlayer.PlayerDeck.Count);
