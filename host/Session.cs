@@ -77,12 +77,18 @@ namespace Host
             List<string> lines = new List<string>();
             List<KeyValuePair<object, string[]>> now = Screen();
             HashSet<object> keys = new HashSet<object>();
+            List<string> gone = new List<string>();
             foreach (KeyValuePair<object, string[]> item in now)
             {
                 keys.Add(item.Key);
-                if (!shown.TryGetValue(item.Key, out string[] before) || before[1] != item.Value[1])
+                // A text renamed (a panel taking a destroyed one's place) shows under its new name, and leaves its old one.
+                if (!shown.TryGetValue(item.Key, out string[] before) || before[0] != item.Value[0] || before[1] != item.Value[1])
                 {
                     lines.Add(item.Value[0] + ": " + item.Value[1].Replace("\n", " | "));
+                }
+                if (before != null && before[0] != item.Value[0])
+                {
+                    gone.Add(before[0]);
                 }
                 shown[item.Key] = item.Value;
             }
@@ -90,13 +96,14 @@ namespace Host
             {
                 if (!keys.Contains(key))
                 {
-                    // A rebuilt panel shows its texts again under the same names: those are not hidden.
-                    if (!now.Any(i => i.Value[0] == shown[key][0]))
-                    {
-                        lines.Add(shown[key][0] + " (hidden)");
-                    }
+                    gone.Add(shown[key][0]);
                     shown.Remove(key);
                 }
+            }
+            // A rebuilt panel shows its texts again under the same names: those are not hidden.
+            foreach (string name in gone.Distinct().Where(n => !now.Any(i => i.Value[0] == n)))
+            {
+                lines.Add(name + " (hidden)");
             }
             return lines;
         }

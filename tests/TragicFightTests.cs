@@ -63,6 +63,18 @@ namespace Tests
             Assert.Equal("You deal 2 damage to the Goblin, its defense blocking 4.", Text("Sister1"));
         }
 
+        // The other panel takes a killed enemy's place: the host prints it under its new name and the last name as hidden.
+        [Fact]
+        public void WhenAnEnemyDiesTheScreenReportHidesTheNameTheOtherPanelLeaves()
+        {
+            Fight("RATS");
+            Console("EnemyHealth1");
+            string stab = Hand("SH_QUICK_STAB");
+            List<string> report = session.Feed("drag " + stab + " Enemy1").Concat(session.Feed("wait 120")).ToList();
+            Assert.Contains("Enemy2Name (hidden)", report);
+            Assert.Contains($"Enemy1HitPoints: 1/{Encounter.Enemies.Single().MaxHitPoints}", report);
+        }
+
         [Fact]
         public void SelfAndNoTargetCardsPlayWithoutAnEnemyAndBurnCardsGoToTheBurnPile()
         {
