@@ -2,11 +2,16 @@ using UnityEngine;
 
 public class Timer : MonoBehaviour
 {
+    float duration;
     float elapsed;
     bool running;
     bool finished;
 
-    public float Duration { get; set; }
+    public float Duration
+    {
+        get { return duration; }
+        set { duration = value; }
+    }
 
     public bool Finished
     {
