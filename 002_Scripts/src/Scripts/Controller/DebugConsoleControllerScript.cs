@@ -907,14 +907,7 @@ namespace MINELIX.Tragic.Controller
                     return;
                 }
                 gameData.ID = parameters[1];
-                using (FileStream s = new FileInfo(
-                    string.Format("{0}Latest.txt",
-                        gameController.GetFileBasePath())
-                    ).Open(FileMode.Create, FileAccess.Write))
-                using (StreamWriter writer = new StreamWriter(s))
-                {
-                    writer.Write(gameData.ID);
-                }
+                gameController.WriteLatestSaveID(gameData.ID);
             }
 
             Debug.Log($"Loading game with ID {gameData.ID}");

@@ -450,13 +450,18 @@ namespace MINELIX.Tragic.Controller
             {
                 writer.Write(json);
             }
+            WriteLatestSaveID(Data.ID);
+        }
+
+        public void WriteLatestSaveID(string id)
+        {
             using (FileStream s = new FileInfo(
                 string.Format("{0}Latest.txt",
                     this.GetFileBasePath())
                 ).Open(FileMode.Create, FileAccess.Write))
             using (StreamWriter writer = new StreamWriter(s))
             {
-                writer.Write(Data.ID);
+                writer.Write(id);
             }
         }
 
