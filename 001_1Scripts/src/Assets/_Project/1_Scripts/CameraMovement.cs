@@ -41,7 +41,7 @@ public class CameraMovement : MonoBehaviour
         horizontalTilt = (Input.mousePosition.x - screenCenter.x) / screenCenter.x * -1; //value between -1 and 1: this is a ratio of the distance from the center of the screen, 
         verticalTilt = (Input.mousePosition.y - screenCenter.y) / screenCenter.y; //ratio can be >1 .. it is wrong to say it represents pixel coordinates
 
-        Quaternion newJibTransform = Quaternion.Euler(new Vector3(cameraJib.transform.rotation.x, cameraJib.transform.rotation.y, cameraJib.transform.rotation.z)
+        Quaternion newJibTransform = Quaternion.Euler(new Vector3(cameraJib.transform.rotation.eulerAngles.x, cameraJib.transform.rotation.eulerAngles.y, cameraJib.transform.rotation.eulerAngles.z)
             { z = jibConstraintH * horizontalTilt, x = jibConstraintV * verticalTilt});
         cameraJib.transform.rotation = Quaternion.Slerp(cameraJib.transform.rotation, newJibTransform, Time.deltaTime * tiltSmooth);
 

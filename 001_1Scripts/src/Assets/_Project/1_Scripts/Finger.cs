@@ -118,7 +118,7 @@ public class Finger : MonoBehaviour
 
             Ray ray = Camera.main.ScreenPointToRay(Camera.main.WorldToScreenPoint(other.gameObject.transform.position));
             raycastHits = Physics.RaycastAll(ray);
-            Debug.DrawRay(ray.origin, ray.GetPoint(10f));
+            Debug.DrawRay(ray.origin, ray.direction * 10f);
 
             System.Array.Sort(raycastHits, ((x, y) => x.distance.CompareTo(y.distance)));
 
