@@ -225,6 +225,12 @@ namespace Tests
 
                 encounter.Enemies.Remove(enemy);
             }
+
+            // The elder dragon's Call Brood calls two young dragons; with one place left in the encounter one comes.
+            while (encounter.Enemies.Count < encounter.MaxEnemies - 1) encounter.Enemies.Add(data.EnemyPool["GOBLIN"].CreateFromTemplate());
+            var called = new EnemyActionResult(encounter.Enemies[0]);
+            data.EnemyPool["ELDER_DRAGON"].ActionSequence.Last().CreateFromTemplate().ApplyAction(encounter, encounter.Enemies[0], called);
+            Assert.Single(called.EnemiesToAdd);
         }
 
         [Fact]

@@ -127,7 +127,7 @@ namespace MINELIX.Tragic.Model.Action
             for (int i = 0; i < Amount; i++)
             {
                 // Do not exceed the maximum enemies for the encounter.
-                if (encounter.Enemies.Count < encounter.MaxEnemies)
+                if (encounter.Enemies.Count + result.EnemiesToAdd.Count < encounter.MaxEnemies)
                 {
                     var result2 = gameData.EnemyPool[EnemyID].CreateFromTemplate();
                     result.EnemiesToAdd.Add(result2);
