@@ -226,6 +226,9 @@ namespace Tests
             var readMeteor = (PlayerCard)read.MainPlayer.PlayerDeck.Cards.Single(c => c.ID == "SH_METEOR");
             Assert.True(readMeteor.IsDamageTypeReversed);
             Assert.Equal(2, readMeteor.EnergyCost);
+            // An enemy saved as a template comes back a template, a stamped one as a stamped one.
+            Assert.True(new EnemySave(read.EnemyPool["GOBLIN"]).CreateFromSave(read).IsTemplate);
+            Assert.False(new EnemySave(read.EnemyPool["GOBLIN"].CreateFromTemplate()).CreateFromSave(read).IsTemplate);
         }
     }
 }

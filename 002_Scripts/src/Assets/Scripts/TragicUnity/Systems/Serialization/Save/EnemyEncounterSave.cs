@@ -55,7 +55,7 @@ namespace MINELIX.Tragic.IO.Save
 
         public Enemy CreateFromSave(GameData data) 
         {
-            Enemy retval = data.EnemyPool[ID].CreateFromTemplate();
+            Enemy retval = data.EnemyPool[ID];
             
             // Check to see if this is a stamped template or not
             if (!IsTemplate) 
