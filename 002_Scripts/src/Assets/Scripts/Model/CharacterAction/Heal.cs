@@ -157,7 +157,7 @@ namespace MINELIX.Tragic.Model.Action {
         /// </summary>
         /// <returns>Tuple with (Damage, Repeat) values. Return -1 for damage to hide the fields.</returns>
         public System.Tuple<int, int> GetDisplayValue() {
-            return new System.Tuple<int, int>(this.Amount, 1);
+            return new System.Tuple<int, int>(this.Amount, this.Repeat);
         }
 
         /// <summary>
