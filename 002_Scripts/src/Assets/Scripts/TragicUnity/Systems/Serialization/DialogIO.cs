@@ -73,6 +73,7 @@ namespace MINELIX.Tragic.IO
             InternalID = source.InternalID;
             ClearScreen = source.ClearScreen;
             Text = source.Text;
+            Instant = source.Instant;
 
             // Subclasses
             Choices = new List<DialogChoiceJson>();
