@@ -219,7 +219,7 @@ namespace MINELIX.Tragic.Model.Action
       {
          var gameData = GameData.GetInstance();
          var targets = new List<Character>() { enemy };
-         result.IsEffectAppliedToEnemy = true;
+         result.IsEffectAppliedToEnemy |= Target != ApplyEffectTarget.Opponent;
 
          if (Target == ApplyEffectTarget.Opponent)
          {// Apply to the player instead.
