@@ -125,6 +125,7 @@ namespace MINELIX.Tragic.Model.Action
          this.ID = other.ID;
          this.IsOnlyOnce = other.IsOnlyOnce;
          this.UseCount = other.UseCount;
+         this.IsTemplate = other.IsTemplate;
          this.ChanceWeight = other.ChanceWeight;
          this.Title = other.Title;
          this.TooltipOverride = other.TooltipOverride;
