@@ -228,7 +228,7 @@ namespace MINELIX.Tragic.Model.Action
             {
                 var blockAction = new Block() { IsTemplate = false, ID = "BLOCK", Amount = 12, Repeat = 1, Title = "Infuse", DamageType = DamageType.Both };
                 var gainAction = new ApplyEffect() { IsTemplate = false, ID = "INC_ATTACK", Amount = 2, Target = ApplyEffectTarget.Self, Title = "Infuse", Effect = gameData.CharacterEffectPool[CharacterEffectID.IncreasePhysicalDealt].CreateFromTemplate() };
-                innerAction = new CombinedAction() { IsTemplate = false, ID = "ATTACK_CHARM", Title = "Hex", Actions = new List<ICharacterAction> { blockAction, gainAction } };
+                innerAction = new CombinedAction() { IsTemplate = false, ID = "ATTACK_CHARM", Title = "Infuse", Actions = new List<ICharacterAction> { blockAction, gainAction } };
             }
         }
 
