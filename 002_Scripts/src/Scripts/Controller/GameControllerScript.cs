@@ -712,6 +712,7 @@ namespace MINELIX.Tragic.Controller
             }
 
             Data.EncounterPool.Clear();
+            Data.EncounterGroups.Clear();
             IEnumerable<EncounterGroup> encounterGroups =
                 ConfigIO.ReadEncountersConfig(Data);
             foreach (EncounterGroup eg in encounterGroups)
