@@ -237,7 +237,11 @@ namespace Tests
         public void TheMazeLeadsThroughItsPassagesToItsExitAndThePool()
         {
             Console("JumpTo Dungeon2");
+            // The player carries every accessory the maze could give, so its accessory spot (put on the first step) is empty.
+            Data.GetAvailableAccessoriesForPlayer().ForEach(i => Player.AddToInventory(i, 1));
             Console("StartEvent Maze");
+            var spots = (Dictionary<Point, MazeEventType>)typeof(MazeEvent).GetField("MazeEvents", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Data.CurrentEvent);
+            spots[new Point(2, 5)] = MazeEventType.Accessory;
             // The shortest way from the entry to the exit; no room of the maze holds anything on it.
             foreach (string dir in new[] { "West", "North", "East", "East", "North", "North", "North", "North", "East", "South", "South" })
             {

@@ -241,7 +241,7 @@ namespace MINELIX.Tragic.Model.Events
             }
 
             // check for reward
-            if (!MazeEvents.ContainsKey(CurrentLocation))
+            if (!MazeEvents.ContainsKey(CurrentLocation) || (MazeEvents[CurrentLocation] == MazeEventType.Accessory && Accessory == null))
             {
                 entry.Text = "\"You move along the dimly lit passageway a few feet and stop again to get your bearings.\"";
                 AddLocationDescription(entry);
