@@ -109,6 +109,7 @@ namespace Tests
                 else if (category == PoolCatgeory.Health)
                 {
                     Assert.Equal(Player.MaxHitPoints, Player.HitPoints);
+                    Assert.Equal(20 / 2, Player.Currency);
                 }
                 else
                 {

@@ -202,7 +202,7 @@ namespace MINELIX.Tragic.Controller
             else if (this.CurrentQuality == PoolQuality.Great)
             {
                 changeAmount = player.MaxHitPoints;
-                currencyBonus = Math.Max(player.MaxCurrency, player.HitPoints / 2);
+                currencyBonus = Math.Min(player.MaxCurrency, player.HitPoints / 2);
             }
 
             changeAmount = Math.Min(changeAmount, potentialHealthIncrease);
