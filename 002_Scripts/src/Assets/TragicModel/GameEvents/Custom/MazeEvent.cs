@@ -272,8 +272,8 @@ namespace MINELIX.Tragic.Model.Events
             if (mazeEvent == MazeEventType.HealthGain)
             {
                 PlayerCharacter player = GameData.GetInstance().MainPlayer;
-                // Award at least 10 hitpoints
-                int hpGain = Math.Max(10, player.MaxHitPoints - player.HitPoints);
+                // Award at most 10 hitpoints
+                int hpGain = Math.Min(10, player.MaxHitPoints - player.HitPoints);
                 player.IncreaseHitPoints(hpGain);
                 result.IsCharacterHealthUpdateRequired = true;
 
