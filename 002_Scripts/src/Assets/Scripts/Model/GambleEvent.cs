@@ -272,7 +272,7 @@ namespace MINELIX.Tragic.Model.Events
             int winMultiplier = this.GetReturnMultiplier();
             int winAmount = (this.BetAmount * (winMultiplier + 1));
             
-            switch(winMultiplier)
+            switch(this.CastIndex == 0 ? 0 : winMultiplier)
             {
                 case 1:
                     entry.Text += string.Format("\"'The Point is met', the host declares. 'You win.' The host grants you the contents of both vials in the circle, a total of {0} essence.\"", winAmount);
@@ -371,7 +371,7 @@ namespace MINELIX.Tragic.Model.Events
             {
                 if(this.CreditAmount > Player.MaxCurrency - Player.Currency)
                 {
-                    entry.Text += string.Format("\n\"'Fortunately, you still have ample credit with the house. We have replenshed your personal holdings and you still have {0} credit with the house.'\"", this.CreditAmount - this.BetAmount);
+                    entry.Text += string.Format("\n\"'Fortunately, you still have ample credit with the house. We have replenshed your personal holdings and you still have {0} credit with the house.'\"", this.CreditAmount - (Player.MaxCurrency - Player.Currency));
                 }
                 else
                 {
