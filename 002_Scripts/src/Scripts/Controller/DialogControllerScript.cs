@@ -609,7 +609,7 @@ namespace MINELIX.Tragic.Controller
                             triggeredEvent.ItemSource.Name,
                             triggeredEvent.CardSource.Name));
                     }
-                    if (triggeredEvent.ItemSource != null)
+                    else if (triggeredEvent.ItemSource != null)
                     {
                         buff.Append(string.Format("Equipping the {0} triggers an effect on it.",
                             triggeredEvent.ItemSource.Name));
