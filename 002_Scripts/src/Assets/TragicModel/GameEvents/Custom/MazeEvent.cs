@@ -241,7 +241,7 @@ namespace MINELIX.Tragic.Model.Events
             }
 
             // check for reward
-            if (!MazeEvents.ContainsKey(CurrentLocation))
+            if (!MazeEvents.ContainsKey(CurrentLocation) || (MazeEvents[CurrentLocation] == MazeEventType.Accessory && Accessory == null))
             {
                 entry.Text = "\"You move along the dimly lit passageway a few feet and stop again to get your bearings.\"";
                 AddLocationDescription(entry);
@@ -272,8 +272,8 @@ namespace MINELIX.Tragic.Model.Events
             if (mazeEvent == MazeEventType.HealthGain)
             {
                 PlayerCharacter player = GameData.GetInstance().MainPlayer;
-                // Award at least 10 hitpoints
-                int hpGain = Math.Max(10, player.MaxHitPoints - player.HitPoints);
+                // Award at most 10 hitpoints
+                int hpGain = Math.Min(10, player.MaxHitPoints - player.HitPoints);
                 player.IncreaseHitPoints(hpGain);
                 result.IsCharacterHealthUpdateRequired = true;
 
