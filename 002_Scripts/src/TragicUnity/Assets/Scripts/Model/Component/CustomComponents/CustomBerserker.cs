@@ -88,7 +88,7 @@ namespace MINELIX.Tragic.Model.Component
 
         private void PlayAttackPermanentIncrease(PlayerCard card, int increaseAmount, PlayCardResult result)
         {
-            PlayerCard playerCard = GameData.GetInstance().MainPlayer.PlayerDeck.Cards.OfType<PlayerCard>().First((PlayerCard c) => c.ID == card.ID && c.HasComponent<DirectDamage>() && c.GetComponent<DirectDamage>().Amount == card.GetComponent<DirectDamage>().Amount);
+            PlayerCard playerCard = GameData.GetInstance().MainPlayer.PlayerDeck.Cards.OfType<PlayerCard>().FirstOrDefault((PlayerCard c) => c.ID == card.ID && c.HasComponent<DirectDamage>() && c.GetComponent<DirectDamage>().Amount == card.GetComponent<DirectDamage>().Amount);
             if (playerCard != null)
             {
                 playerCard.GetComponent<DirectDamage>().Amount += increaseAmount;
