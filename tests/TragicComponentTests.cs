@@ -100,6 +100,20 @@ namespace Tests
         }
 
         [Fact]
+        public void CustomComponentsPlayWithoutACardOrADeckCopy()
+        {
+            data.History.CurrentEncounterHistory.CreateNextTurn();
+            data.MainPlayer.PhysicalDefense = 6;
+            new CustomComponent { ID = "NormalizeDefense" }.Use(encounter, data.MainPlayer);
+            Assert.Equal(6, data.MainPlayer.ArcaneDefense);
+
+            var card = Card(TargetType.SingleOpponent, new DirectDamage(2, DamageType.Physical), new CustomComponent { ID = "AttackPermanentIncrease", Amount = 3 });
+            card.ClassRestrictions.Add(PlayerClass.Berserker);
+            combat.PlayCard(encounter, card, encounter.Enemies[0]);
+            Assert.Equal(5, card.GetComponent<DirectDamage>().Amount);
+        }
+
+        [Fact]
         public void AddMaxHitPointsRaisesMaximumAndCurrentHitPoints()
         {
             var result = combat.PlayCard(encounter, Card(TargetType.Self, new AddMaxHitPoints { Amount = 5 }), data.MainPlayer);

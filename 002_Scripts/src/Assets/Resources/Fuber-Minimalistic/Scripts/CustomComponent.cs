@@ -66,7 +66,7 @@ namespace MINELIX.Tragic.Model.Component
 
 		public void PlayCard(EnemyEncounter encounter, PlayerCard card, Character target, PlayCardResult result)
 		{
-			if(card.ClassRestrictions.Count == 1) {
+			if(card != null && card.ClassRestrictions.Count == 1) {
 				PlayerClass restriction = card.ClassRestrictions[0];
 
 				if(restriction == PlayerClass.Rogue) {
