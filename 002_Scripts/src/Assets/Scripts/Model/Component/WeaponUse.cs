@@ -159,12 +159,12 @@ namespace MINELIX.Tragic.Model.Component
                     if (AppliesTo == TargetType.AllOpponents && component.AppliesTo == TargetType.SingleOpponent)
                     {
                         component.AppliesTo = TargetType.AllOpponents;
-                        component.Use(encounter, target);
+                        result.MergeNarratives(component.Use(encounter, target));
                         component.AppliesTo = TargetType.SingleOpponent;
                     }
                     else
                     {
-                        component.Use(encounter, target);
+                        result.MergeNarratives(component.Use(encounter, target));
                     }
                 }                
             }
