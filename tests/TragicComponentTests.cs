@@ -100,6 +100,21 @@ namespace Tests
         }
 
         [Fact]
+        public void UseWithoutACardReportsTheWeaponsHitsAndARandomTargetIsNamed()
+        {
+            data.History.CurrentEncounterHistory.CreateNextTurn();
+            var random = Card(TargetType.SingleOpponent, new DirectDamage(1, DamageType.Arcane) { Repeat = 2, IsTargetRandomlySelected = true });
+            var result = combat.PlayCard(encounter, random, null);
+            Assert.Contains($"You attack the {encounter.Enemies.Single(e => e.HitPoints == 8).Name} 2 times:", result.Narratives);
+
+            var rat = encounter.Enemies[0];
+            data.MainPlayer.Items[ItemSlot.Weapon] = new Item { Slot = ItemSlot.Weapon, Name = "Daggers", Components = { new DirectDamage(3, DamageType.Physical) { Trigger = ComponentTrigger.Use, Repeat = 2 } } };
+            var narrative = new WeaponUse().Use(encounter, rat).Narrative;
+            Assert.Contains("You attack the Rat 2 times:", narrative);
+            Assert.Contains("You deal 6 damage to the Rat.", narrative);
+        }
+
+        [Fact]
         public void CustomComponentsPlayWithoutACardOrADeckCopy()
         {
             data.History.CurrentEncounterHistory.CreateNextTurn();

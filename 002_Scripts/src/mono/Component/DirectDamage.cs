@@ -186,6 +186,7 @@ namespace MINELIX.Tragic.Model.Component
                 {
                     var random = GameData.GetInstance().GameRandom;
                     selectedTarget = encounter.Enemies[random.Next(encounter.Enemies.Count)];
+                    target = selectedTarget;
                 }
 
                 if (!result.DamageTrackers.ContainsKey(selectedTarget)) result.DamageTrackers[selectedTarget] = new AttackResultDamage(selectedTarget);
@@ -258,7 +259,7 @@ namespace MINELIX.Tragic.Model.Component
 
             if(repeatCount > 1)
             {
-                result.AddNarrative($"You attack {(card.Targets == TargetType.SingleOpponent ? $"the {target.Name}" : "all opponents")} {repeatCount} times:");
+                result.AddNarrative($"You attack {(this.AppliesTo == TargetType.SingleOpponent ? $"the {target.Name}" : "all opponents")} {repeatCount} times:");
             }
 
             foreach(var narrative in result.AttackResult.GetNarratives())
