@@ -170,7 +170,7 @@ namespace MINELIX.Tragic.Model.Component
 
                     if (enemy.Effects.ContainsKey(MINELIX.Tragic.Model.Effect.CharacterEffectID.Mirror))
                     {
-                        MirrorDamage(this.AttackUtils, damageTracker, mirrorDamageCount, result.TriggeredEvents);
+                        MirrorDamage(this.AttackUtils, damageTracker, reflectDamageCount, result.TriggeredEvents);
                     }
 
                     if (enemy.Effects.ContainsKey(MINELIX.Tragic.Model.Effect.CharacterEffectID.Reflection))
