@@ -100,6 +100,15 @@ namespace Tests
         }
 
         [Fact]
+        public void DefenseOfBothTypesFillsBothAmountsInTheCardText()
+        {
+            var card = Card(TargetType.Self, new Defense(4, DamageType.Both));
+            card.EffectDescription = "Gain {PhysicalDefense} physical and {ArcaneDefense} arcane defense";
+
+            Assert.Equal("Gain 4 physical and 4 arcane defense", card.EffectDescription);
+        }
+
+        [Fact]
         public void UseWithoutACardReportsTheWeaponsHitsAndARandomTargetIsNamed()
         {
             data.History.CurrentEncounterHistory.CreateNextTurn();

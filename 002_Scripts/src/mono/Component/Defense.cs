@@ -230,6 +230,10 @@ namespace MINELIX.Tragic.Model.Component
                 {
                     return source.Replace("{PhysicalDefense}", Amount.ToString());
                 }
+                else if(DamageType == DamageType.Both)
+                {
+                    return source.Replace("{ArcaneDefense}", Amount.ToString()).Replace("{PhysicalDefense}", Amount.ToString());
+                }
                 else
                 {
                     return source;
