@@ -55,6 +55,7 @@ namespace MINELIX.Tragic.Model
         public PlayCardResult(EnemyEncounter encounter, PlayerCard card, Character target)
         {
             this.Card = card;
+            this.Target = target;
             this.DiscardsRequested = 0;
             this.IsDiscardsRequestedFromDraw = false;
             this.IsCharacterSheetUpdateRequired = false;
