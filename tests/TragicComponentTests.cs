@@ -100,6 +100,44 @@ namespace Tests
         }
 
         [Fact]
+        public void DefenseOfBothTypesFillsBothAmountsInTheCardText()
+        {
+            var card = Card(TargetType.Self, new Defense(4, DamageType.Both));
+            card.EffectDescription = "Gain {PhysicalDefense} physical and {ArcaneDefense} arcane defense";
+
+            Assert.Equal("Gain 4 physical and 4 arcane defense", card.EffectDescription);
+        }
+
+        [Fact]
+        public void UseWithoutACardReportsTheWeaponsHitsAndARandomTargetIsNamed()
+        {
+            data.History.CurrentEncounterHistory.CreateNextTurn();
+            var random = Card(TargetType.SingleOpponent, new DirectDamage(1, DamageType.Arcane) { Repeat = 2, IsTargetRandomlySelected = true });
+            var result = combat.PlayCard(encounter, random, null);
+            Assert.Contains($"You attack the {encounter.Enemies.Single(e => e.HitPoints == 8).Name} 2 times:", result.Narratives);
+
+            var rat = encounter.Enemies[0];
+            data.MainPlayer.Items[ItemSlot.Weapon] = new Item { Slot = ItemSlot.Weapon, Name = "Daggers", Components = { new DirectDamage(3, DamageType.Physical) { Trigger = ComponentTrigger.Use, Repeat = 2 } } };
+            var narrative = new WeaponUse().Use(encounter, rat).Narrative;
+            Assert.Contains("You attack the Rat 2 times:", narrative);
+            Assert.Contains("You deal 6 damage to the Rat.", narrative);
+        }
+
+        [Fact]
+        public void CustomComponentsPlayWithoutACardOrADeckCopy()
+        {
+            data.History.CurrentEncounterHistory.CreateNextTurn();
+            data.MainPlayer.PhysicalDefense = 6;
+            new CustomComponent { ID = "NormalizeDefense" }.Use(encounter, data.MainPlayer);
+            Assert.Equal(6, data.MainPlayer.ArcaneDefense);
+
+            var card = Card(TargetType.SingleOpponent, new DirectDamage(2, DamageType.Physical), new CustomComponent { ID = "AttackPermanentIncrease", Amount = 3 });
+            card.ClassRestrictions.Add(PlayerClass.Berserker);
+            combat.PlayCard(encounter, card, encounter.Enemies[0]);
+            Assert.Equal(5, card.GetComponent<DirectDamage>().Amount);
+        }
+
+        [Fact]
         public void AddMaxHitPointsRaisesMaximumAndCurrentHitPoints()
         {
             var result = combat.PlayCard(encounter, Card(TargetType.Self, new AddMaxHitPoints { Amount = 5 }), data.MainPlayer);
