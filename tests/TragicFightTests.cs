@@ -152,11 +152,16 @@ namespace Tests
             Assert.Contains("[Action]StartEncounter", Text("Choice1"));
         }
 
-        [Fact]
-        public void LosingAFightShowsTheDefeatDialogWhoseRestoreComesBackStronger()
+        // Killed by the goblin, by hit points gone before the turn ends, by an ensorcelling at its end, by a reflection at the next one's start.
+        [Theory]
+        [InlineData("SetHealth 1")]
+        [InlineData("SetHealth 0")]
+        [InlineData("ApplyEffect ARCANE_DOT 10 player", "SetHealth 5", "SetDefense 100 physical")]
+        [InlineData("AddItem A_EMBER_RING", "ApplyEffect REFLECTION 10 GOBLIN", "SetHealth 5", "SetDefense 100")]
+        public void LosingAFightShowsTheDefeatDialogWhoseRestoreComesBackStronger(params string[] death)
         {
             Fight("LONE_GOBLIN");
-            Console("SetHealth 1");
+            Console(death);
             Run("click EndTurnButton", "wait 600");
             Assert.Null(Encounter);
             Assert.Contains("<link=Defeat_RestoreGame>", Text("Choice1"));

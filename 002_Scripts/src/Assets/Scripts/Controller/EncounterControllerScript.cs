@@ -297,6 +297,10 @@ namespace MINELIX.Tragic.Controller
             yield return StartCoroutine(RunDamageChecks(events));
             gameController.dialogController.ShowDialogForTriggeredEvents(events);
 
+            // Encounter will be null if the player died, or all enemies died, from start of turn damage.
+            if (Encounter == null)
+                yield break;
+
             ResetCardHandUI();
             UpdateDataUI();
             UpdateCharactersUI();
@@ -345,6 +349,9 @@ namespace MINELIX.Tragic.Controller
 
             yield return StartCoroutine(RunDamageChecks(events));
             gameController.dialogController.ShowDialogForTriggeredEvents(events);
+
+            if (Encounter == null)
+                yield break;
 
             string narrative2 = endTurn.EndTurnEnemyPreActionPhase(Encounter, events);
             if (!string.IsNullOrEmpty(narrative2))
@@ -438,6 +445,9 @@ namespace MINELIX.Tragic.Controller
 
             yield return StartCoroutine(RunDamageChecks(events));
             gameController.dialogController.ShowDialogForTriggeredEvents(events);
+
+            if (Encounter == null)
+                yield break;
 
             // Now setup for the next round.
             if (Encounter.Enemies.Count > 0)
