@@ -75,6 +75,19 @@ namespace Tests
             Assert.Contains($"Enemy1HitPoints: 1/{Encounter.Enemies.Single().MaxHitPoints}", report);
         }
 
+        // A Vengeful skeleton that lies dead awaiting its revival does not see its ally die.
+        [Fact]
+        public void OnlyALivingVengefulEnemyGrowsStrongerWhenAnAllyDies()
+        {
+            Fight("RATS");
+            Console("AddEnemy RISEN_SKELETON", "ApplyEffect MOB_PROTECTIVE 2 RISEN_SKELETON", "EnemyHealth1");
+            Enemy skeleton = Encounter.Enemies[2];
+            Run("drag " + Hand("SH_QUICK_STAB") + " Enemy3", "wait 120");
+            Run("drag " + Hand("SH_QUICK_STAB") + " Enemy1", "wait 120");
+            Assert.Equal(0, skeleton.HitPoints);
+            Assert.False(skeleton.Effects.ContainsKey(CharacterEffectID.IncreasePhysicalDealt));
+        }
+
         [Fact]
         public void SelfAndNoTargetCardsPlayWithoutAnEnemyAndBurnCardsGoToTheBurnPile()
         {

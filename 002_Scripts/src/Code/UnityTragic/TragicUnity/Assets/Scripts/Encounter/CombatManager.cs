@@ -441,7 +441,7 @@ namespace MINELIX.Tragic.Encounter
                     }
                 }
             }
-            foreach (Enemy e in encounter.Enemies.Where<Enemy>(e => e.Effects.ContainsKey(CharacterEffectID.Protective)))
+            foreach (Enemy e in encounter.Enemies.Where<Enemy>(e => e.HitPoints > 0 && e.Effects.ContainsKey(CharacterEffectID.Protective)))
             {
                 CharacterEffect eff = e.Effects[CharacterEffectID.Protective];
                 string effectName = null;
