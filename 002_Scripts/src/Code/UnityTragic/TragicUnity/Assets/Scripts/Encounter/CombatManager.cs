@@ -467,7 +467,7 @@ namespace MINELIX.Tragic.Encounter
                 CharacterEffect eff = GameData.GetInstance().CharacterEffectPool[CharacterEffectID.DamageOnDeath];
                 notations.Add(String.Format("The infected {0} dies with {1} causing {2} physical damage to all its allies.", enemy.Name, eff.Name, enemy.MaxHitPoints));
                 Attacks attacks = new Attacks(Data);
-                foreach (Enemy e in encounter.Enemies)
+                foreach (Enemy e in encounter.Enemies.Where<Enemy>(e => e.HitPoints > 0))
                 {
                     AttackResultDamage attack = new AttackResultDamage(e);
                     attacks.ApplyPhysicalDamage(enemy.MaxHitPoints, e, attack, enemy, events);
