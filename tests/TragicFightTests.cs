@@ -8,6 +8,7 @@ using MINELIX.Tragic.Encounter;
 using MINELIX.Tragic.IO;
 using MINELIX.Tragic.Model;
 using MINELIX.Tragic.Model.Effect;
+using MINELIX.Tragic.Model.Events;
 using UnityEngine;
 using Xunit;
 
@@ -86,6 +87,19 @@ namespace Tests
             Run("drag " + Hand("SH_QUICK_STAB") + " Enemy1", "wait 120");
             Assert.Equal(0, skeleton.HitPoints);
             Assert.False(skeleton.Effects.ContainsKey(CharacterEffectID.IncreasePhysicalDealt));
+        }
+
+        // The event an item's damage-taken trigger raises names who dealt the arcane damage and who took it.
+        [Fact]
+        public void AnArcaneHitOnThePlayerSetsOffTheirItemWithTheAttackerAsSource()
+        {
+            Fight("LONE_GOBLIN");
+            Console("AddItem BA_RAGE_BAND");
+            Enemy goblin = Encounter.Enemies[0];
+            var events = new TriggeredEventCollection();
+            new Attacks(Data).ApplyArcaneDamage(10, Data.MainPlayer, new AttackResultDamage(Data.MainPlayer), goblin, events);
+            Assert.Same(goblin, events.Events.Single().CharacterSource);
+            Assert.Same(Data.MainPlayer, events.Events.Single().CharacterTarget);
         }
 
         [Fact]
