@@ -320,7 +320,8 @@ namespace MINELIX.Tragic.Encounter
                             ))
                             {
                                 var triggeredEvent = new TriggeredEvent(ComponentTrigger.DamageCaused, item);
-                                triggeredEvent.CharacterSource = target;
+                                triggeredEvent.CharacterSource = source;
+                                triggeredEvent.CharacterTarget = target;
                                 events.Add(triggeredEvent);
                                 var currentEncounter = data.CurrentEnemyEncounter;
                                 triggeredEvent.EventResult.MergeNarratives(useableComponent.Use(currentEncounter, currentEncounter?.DetermineTargetForPlayer(useableComponent.AppliesTo, target as Enemy)));
