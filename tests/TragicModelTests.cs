@@ -225,6 +225,12 @@ namespace Tests
 
                 encounter.Enemies.Remove(enemy);
             }
+
+            // A random enemy whose other action weighs nothing picks none, and says so rather than repeating its last.
+            var rat = data.EnemyPool["GIANT_RAT"].CreateFromTemplate();
+            Assert.NotNull(rat.CurrentAction);
+            rat.ActionSequence.ForEach(a => a.ChanceWeight = 0);
+            Assert.Throws<Exception>(() => rat.AdvanceActionSequence());
         }
 
         [Fact]

@@ -206,6 +206,7 @@ namespace MINELIX.Tragic.Model
                 int totalWeight = availableActions.Sum<ICharacterAction>(a => a.ChanceWeight);
                 int chanceRoll = random.Next(totalWeight);
                 int value = 0;
+                CurrentAction = null;
 
                 for (int i = 0; i < availableActions.Count; ++i)
                 {
@@ -219,7 +220,7 @@ namespace MINELIX.Tragic.Model
                     }
                 }
 
-                if (CurrentAction == null)
+                if (currentAction == null)
                     throw new Exception("Random advancement of enemy action failed for " + this.ID);
             }
             else if (ActionOrder == EnemyActionOrder.Sequential)
