@@ -285,7 +285,7 @@ namespace MINELIX.Tragic.Encounter
                     Attack.ApplyArcaneDamage(effect.ApplicationCount, enemy, enemyResult, events);
 
                     enemyResult.Narratives.Clear();
-                    if (enemyResult.TotalDamageTaken == 0)
+                    if (enemyResult.ArcaneDamageTaken == 0)
                     {
                         enemyResult.AddNarrative($"The {enemy.Name} is enscorcelled, but takes no damage this turn.");
                     }
