@@ -356,17 +356,17 @@ namespace MINELIX.Tragic.Encounter
                 var effect = Data.MainPlayer.Effects[CharacterEffectID.ArcaneDamageOverTime];
                 Attack.ApplyArcaneDamage(effect.ApplicationCount, Data.MainPlayer, playerResult, events);
 
-                if (playerResult.TotalDamageTaken == 0)
+                if (playerResult.ArcaneDamageTaken == 0)
                 {
                     narrative.AppendLine("Due to your strong arcane defense, you are able to hold resist any damage from being enscorcelled.");
                 }
-                else if (playerResult.TotalBlocked > 0)
+                else if (playerResult.ArcaneDamageBlocked > 0)
                 {
-                    narrative.AppendLine($"Your defense reduces the effect of being ensorcelled, but you still take {playerResult.TotalDamageTaken} damage.");
+                    narrative.AppendLine($"Your defense reduces the effect of being ensorcelled, but you still take {playerResult.ArcaneDamageTaken} damage.");
                 }
                 else
                 {
-                    narrative.AppendLine($"You take {playerResult.TotalDamageTaken} damage from being enscorcelled.");
+                    narrative.AppendLine($"You take {playerResult.ArcaneDamageTaken} damage from being enscorcelled.");
                 }
             }
 
