@@ -323,7 +323,10 @@ namespace MINELIX.Tragic.Encounter
 
         public string EndTurnPostActionPhase(EnemyEncounter encounter)
         {
-            return EndTurnPostActionPhase(encounter, new EnemyActionResult(null), new TriggeredEventCollection());
+            var result = new EnemyActionResult(null);
+            var narrative = EndTurnPostActionPhase(encounter, result, new TriggeredEventCollection());
+            result.EnemiesToRemove.ForEach(e => encounter.Enemies.Remove(e));
+            return narrative;
         }
 
         public string EndTurnPostActionPhase(EnemyEncounter encounter, EnemyActionResult result, TriggeredEventCollection events)
