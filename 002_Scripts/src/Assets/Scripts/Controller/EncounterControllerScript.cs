@@ -2341,7 +2341,7 @@ namespace MINELIX.Tragic.Controller
             }
             else if (ID == Effect.CharacterEffectID.IncreaseArcaneDealtEachTurn)
             {
-                return CharacterEffectSprites[15];
+                return CharacterEffectSprites2[15];
             }
             else if (ID == Effect.CharacterEffectID.NoAttacks)
             {
