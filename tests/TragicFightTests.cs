@@ -8,6 +8,7 @@ using MINELIX.Tragic.Encounter;
 using MINELIX.Tragic.IO;
 using MINELIX.Tragic.Model;
 using MINELIX.Tragic.Model.Effect;
+using MINELIX.Tragic.Model.Events;
 using UnityEngine;
 using Xunit;
 
@@ -73,6 +74,32 @@ namespace Tests
             List<string> report = session.Feed("drag " + stab + " Enemy1").Concat(session.Feed("wait 120")).ToList();
             Assert.Contains("Enemy2Name (hidden)", report);
             Assert.Contains($"Enemy1HitPoints: 1/{Encounter.Enemies.Single().MaxHitPoints}", report);
+        }
+
+        // A Vengeful skeleton that lies dead awaiting its revival does not see its ally die.
+        [Fact]
+        public void OnlyALivingVengefulEnemyGrowsStrongerWhenAnAllyDies()
+        {
+            Fight("RATS");
+            Console("AddEnemy RISEN_SKELETON", "ApplyEffect MOB_PROTECTIVE 2 RISEN_SKELETON", "EnemyHealth1");
+            Enemy skeleton = Encounter.Enemies[2];
+            Run("drag " + Hand("SH_QUICK_STAB") + " Enemy3", "wait 120");
+            Run("drag " + Hand("SH_QUICK_STAB") + " Enemy1", "wait 120");
+            Assert.Equal(0, skeleton.HitPoints);
+            Assert.False(skeleton.Effects.ContainsKey(CharacterEffectID.IncreasePhysicalDealt));
+        }
+
+        // The event an item's damage-taken trigger raises names who dealt the arcane damage and who took it.
+        [Fact]
+        public void AnArcaneHitOnThePlayerSetsOffTheirItemWithTheAttackerAsSource()
+        {
+            Fight("LONE_GOBLIN");
+            Console("AddItem BA_RAGE_BAND");
+            Enemy goblin = Encounter.Enemies[0];
+            var events = new TriggeredEventCollection();
+            new Attacks(Data).ApplyArcaneDamage(10, Data.MainPlayer, new AttackResultDamage(Data.MainPlayer), goblin, events);
+            Assert.Same(goblin, events.Events.Single().CharacterSource);
+            Assert.Same(Data.MainPlayer, events.Events.Single().CharacterTarget);
         }
 
         [Fact]
@@ -152,11 +179,16 @@ namespace Tests
             Assert.Contains("[Action]StartEncounter", Text("Choice1"));
         }
 
-        [Fact]
-        public void LosingAFightShowsTheDefeatDialogWhoseRestoreComesBackStronger()
+        // Killed by the goblin, by hit points gone before the turn ends, by an ensorcelling at its end, by a reflection at the next one's start.
+        [Theory]
+        [InlineData("SetHealth 1")]
+        [InlineData("SetHealth 0")]
+        [InlineData("ApplyEffect ARCANE_DOT 10 player", "SetHealth 5", "SetDefense 100 physical")]
+        [InlineData("AddItem A_EMBER_RING", "ApplyEffect REFLECTION 10 GOBLIN", "SetHealth 5", "SetDefense 100")]
+        public void LosingAFightShowsTheDefeatDialogWhoseRestoreComesBackStronger(params string[] death)
         {
             Fight("LONE_GOBLIN");
-            Console("SetHealth 1");
+            Console(death);
             Run("click EndTurnButton", "wait 600");
             Assert.Null(Encounter);
             Assert.Contains("<link=Defeat_RestoreGame>", Text("Choice1"));

@@ -231,6 +231,12 @@ namespace Tests
             var called = new EnemyActionResult(encounter.Enemies[0]);
             data.EnemyPool["ELDER_DRAGON"].ActionSequence.Last().CreateFromTemplate().ApplyAction(encounter, encounter.Enemies[0], called);
             Assert.Single(called.EnemiesToAdd);
+
+            // A random enemy whose other action weighs nothing picks none, and says so rather than repeating its last.
+            var rat = data.EnemyPool["GIANT_RAT"].CreateFromTemplate();
+            Assert.NotNull(rat.CurrentAction);
+            rat.ActionSequence.ForEach(a => a.ChanceWeight = 0);
+            Assert.Throws<Exception>(() => rat.AdvanceActionSequence());
         }
 
         [Fact]

@@ -285,7 +285,7 @@ namespace MINELIX.Tragic.Encounter
                     Attack.ApplyArcaneDamage(effect.ApplicationCount, enemy, enemyResult, events);
 
                     enemyResult.Narratives.Clear();
-                    if (enemyResult.TotalDamageTaken == 0)
+                    if (enemyResult.ArcaneDamageTaken == 0)
                     {
                         enemyResult.AddNarrative($"The {enemy.Name} is enscorcelled, but takes no damage this turn.");
                     }
@@ -323,7 +323,10 @@ namespace MINELIX.Tragic.Encounter
 
         public string EndTurnPostActionPhase(EnemyEncounter encounter)
         {
-            return EndTurnPostActionPhase(encounter, new EnemyActionResult(null), new TriggeredEventCollection());
+            var result = new EnemyActionResult(null);
+            var narrative = EndTurnPostActionPhase(encounter, result, new TriggeredEventCollection());
+            result.EnemiesToRemove.ForEach(e => encounter.Enemies.Remove(e));
+            return narrative;
         }
 
         public string EndTurnPostActionPhase(EnemyEncounter encounter, EnemyActionResult result, TriggeredEventCollection events)
@@ -356,17 +359,17 @@ namespace MINELIX.Tragic.Encounter
                 var effect = Data.MainPlayer.Effects[CharacterEffectID.ArcaneDamageOverTime];
                 Attack.ApplyArcaneDamage(effect.ApplicationCount, Data.MainPlayer, playerResult, events);
 
-                if (playerResult.TotalDamageTaken == 0)
+                if (playerResult.ArcaneDamageTaken == 0)
                 {
                     narrative.AppendLine("Due to your strong arcane defense, you are able to hold resist any damage from being enscorcelled.");
                 }
-                else if (playerResult.TotalBlocked > 0)
+                else if (playerResult.ArcaneDamageBlocked > 0)
                 {
-                    narrative.AppendLine($"Your defense reduces the effect of being ensorcelled, but you still take {playerResult.TotalDamageTaken} damage.");
+                    narrative.AppendLine($"Your defense reduces the effect of being ensorcelled, but you still take {playerResult.ArcaneDamageTaken} damage.");
                 }
                 else
                 {
-                    narrative.AppendLine($"You take {playerResult.TotalDamageTaken} damage from being enscorcelled.");
+                    narrative.AppendLine($"You take {playerResult.ArcaneDamageTaken} damage from being enscorcelled.");
                 }
             }
 
