@@ -100,6 +100,11 @@ namespace Tests
             new Attacks(Data).ApplyArcaneDamage(10, Data.MainPlayer, new AttackResultDamage(Data.MainPlayer), goblin, events);
             Assert.Same(goblin, events.Events.Single().CharacterSource);
             Assert.Same(Data.MainPlayer, events.Events.Single().CharacterTarget);
+
+            // A wound's damage has no attacker: at the end of the turn the dialog names none.
+            Console("ApplyEffect PHYSICAL_DOT 3 player");
+            Run("click EndTurnButton", "wait 100");
+            Assert.Contains(session.Texts(), t => t.Key.StartsWith("Sister") && t.Value.StartsWith("The damage to you triggers an effect on your Rage Band."));
         }
 
         [Fact]

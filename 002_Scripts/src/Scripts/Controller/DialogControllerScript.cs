@@ -413,7 +413,11 @@ namespace MINELIX.Tragic.Controller
                     }
                     else
                     {
-                        if (ReferenceEquals(triggeredEvent.CharacterTarget, gameData.MainPlayer))
+                        if (triggeredEvent.CharacterSource == null)
+                        {
+                            buff.Append("The damage to you");
+                        }
+                        else if (ReferenceEquals(triggeredEvent.CharacterTarget, gameData.MainPlayer))
                         {
                             buff.Append(String.Format("The {0}'s damage to you", triggeredEvent.CharacterSource.Name));
                         }
