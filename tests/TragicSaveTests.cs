@@ -188,6 +188,13 @@ namespace Tests
                 Assert.Equal(game, Snapshot());
                 Assert.Equal(screen, session.Texts());
             }
+
+            // Hidden, the console opens again with Ctrl held down before Shift is pressed.
+            Run("click ConsoleHide");
+            Assert.Null(Text("ConsoleHideLabel"));
+            Input.SetKey(KeyCode.LeftControl, true);
+            Run("wait 1", "key LeftShift");
+            Assert.Equal("Hide", Text("ConsoleHideLabel"));
         }
 
         // Every field a save holds comes back from its JSON, the map's paths under their "chapter section" keys.

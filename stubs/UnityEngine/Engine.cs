@@ -93,6 +93,7 @@ namespace UnityEngine
             }
         }
 
+        public static bool GetKey(KeyCode key) { return keys.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
     }
 

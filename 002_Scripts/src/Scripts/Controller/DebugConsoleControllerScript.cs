@@ -1045,7 +1045,7 @@ namespace MINELIX.Tragic.Controller
         /// </summary>
         void Update()
         {
-            if(!isProcessingDebugKeys && Input.GetKeyDown(KeyCode.LeftControl) && Input.GetKeyDown(KeyCode.LeftShift))
+            if(!isProcessingDebugKeys && Input.GetKey(KeyCode.LeftControl) && Input.GetKeyDown(KeyCode.LeftShift))
             {
                 this.isProcessingDebugKeys = true;
 
