@@ -464,7 +464,11 @@ namespace MINELIX.Tragic.Controller
             }
 
             var game_controller = GameControllerScript.GetInstance();
-            QuickStoryEvent storyEvent = QuickStoryEvent.AllQuickStories[parameters[1]];
+            if (QuickStoryEvent.AllQuickStories.TryGetValue(parameters[1], out QuickStoryEvent storyEvent) == false)
+            {
+                Debug.Log("StartQuickEvent was unable to find the quick event with ID: " + parameters[1]);
+                return;
+            }
             game_controller.StartEvent(storyEvent);
         }
 
@@ -589,6 +593,12 @@ namespace MINELIX.Tragic.Controller
                 type = DamageType.Arcane;
             }
 
+            if (GameData.GetInstance().CurrentEnemyEncounter == null)
+            {
+                Debug.Log("Can't set enemy defense when not in an encounter");
+                return;
+            }
+
             Enemy enemy = GameData.GetInstance().CurrentEnemyEncounter.Enemies[0];
 
             if (type == DamageType.Physical || type == DamageType.Both)
@@ -642,6 +652,12 @@ namespace MINELIX.Tragic.Controller
                 return;
             }
 
+            if (gameData.CurrentEnemyEncounter == null)
+            {
+                Debug.Log("Can't add an enemy when not in an encounter");
+                return;
+            }
+
             Enemy newEnemy = null;
             if (parameters.Length == 1)
             {
@@ -669,9 +685,9 @@ namespace MINELIX.Tragic.Controller
             }
 
             int quantity = 1;
-            if (parameters.Length >= 3)
+            if (parameters.Length >= 3 && int.TryParse(parameters[2], out int count))
             {
-                int.TryParse(parameters[2], out quantity);
+                quantity = count;
             }
 
             GameData game_data = GameData.GetInstance();
@@ -763,6 +779,12 @@ namespace MINELIX.Tragic.Controller
         /// <param name="parameters">Effect ID, Quantity, Player or Enemy ID optional</param>
         public void ApplyEffect(string[] parameters)
         {
+            if (parameters.Length < 2)
+            {
+                Debug.Log("Debug Command ApplyEffect needs to provide an effect ID parameter");
+                return;
+            }
+
             GameData game_data = GameData.GetInstance();
 
             CharacterEffectID effectID = CharacterEffectID.Lookup(parameters[1]);
@@ -789,6 +811,12 @@ namespace MINELIX.Tragic.Controller
             }
             else
             {
+                if (game_data.CurrentEnemyEncounter == null)
+                {
+                    Debug.Log("Can't apply an effect to an enemy when not in an encounter");
+                    return;
+                }
+
                 Enemy enemy = game_data.CurrentEnemyEncounter.Enemies.FirstOrDefault(e => e.ID == parameters[3]);
                 if (enemy == null)
                 {
@@ -928,6 +956,12 @@ namespace MINELIX.Tragic.Controller
 
             GameData game_data = GameData.GetInstance();
             string deckToShow = parameters[1].ToLower();
+
+            if (game_data.CurrentEnemyEncounter == null && (deckToShow == "draw" || deckToShow == "discard" || deckToShow == "burn"))
+            {
+                Debug.Log("ViewDeck " + deckToShow + " only works while there is an active encounter");
+                return;
+            }
 
             if (deckToShow == "draw")
             {
