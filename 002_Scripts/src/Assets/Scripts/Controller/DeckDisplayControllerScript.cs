@@ -79,7 +79,7 @@ namespace MINELIX.Tragic.Controller
             this.SelectedCards = new Queue<PlayerCard>();
         }
 
-        ~DeckDisplayControllerScript()
+        private void OnDestroy()
         {
             this.RemoveButtonListeners();
         }

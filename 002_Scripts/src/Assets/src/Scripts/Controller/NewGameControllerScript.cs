@@ -53,9 +53,12 @@ namespace MINELIX.Tragic.Controller {
         {
         }
 
-        ~NewGameControllerScript()
+        private void OnDestroy()
         {
-            RemoveToggleListeners();
+            if (allToggles != null)
+            {
+                RemoveToggleListeners();
+            }
             RemoveButtonListeners();
         }
 
