@@ -18,7 +18,7 @@ namespace MINELIX.Tragic.Controller
 
         public bool IsShowing { get; private set; }
 
-        ~GameEndControllerScript()
+        private void OnDestroy()
         {
             this.RemoveButtonListeners();
         }

@@ -2448,7 +2448,7 @@ namespace MINELIX.Tragic.Controller
         /// <summary>
         /// Cleanup when the object is destroyed.
         /// </summary>
-        ~EncounterControllerScript()
+        private void OnDestroy()
         {
             RemoveButtonListeners();
         }

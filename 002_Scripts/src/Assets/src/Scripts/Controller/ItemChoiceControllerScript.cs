@@ -49,7 +49,7 @@ namespace MINELIX.Tragic.Controller {
             ItemPanelMap = new Dictionary<Item, RectTransform>();
         }
 
-        ~ItemChoiceControllerScript()
+        private void OnDestroy()
         {
             RemoveButtonListeners();
         }
