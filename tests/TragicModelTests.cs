@@ -113,6 +113,12 @@ namespace Tests
             Assert.Contains("THREE_SKELETONS", data.EncounterPool.Keys);
             Assert.Contains(data.EncounterGroups, g => g.Location.Chapter == GameChapter.Tutorial);
             Assert.All(data.EncounterPool.Values, e => Assert.NotEmpty(e.Enemies));
+
+            // The parts of a card's compound and even/odd components take the card's defaults, as its other components do.
+            var bash = (CompoundComponent)data.PlayerCardPool["B_SHIELD_BASH"].Components[0];
+            var gambit = (EvenOdd)data.PlayerCardPool["R_GAMBIT"].Components[0];
+            Assert.All(bash.Left.Concat(bash.Right).Concat(gambit.Odd), c => Assert.Equal(ComponentTrigger.CardPlay, ((IUseableComponent)c).Trigger));
+            Assert.Equal(TargetType.SingleOpponent, ((IUseableComponent)gambit.Odd[0]).AppliesTo);
         }
 
         [Fact]

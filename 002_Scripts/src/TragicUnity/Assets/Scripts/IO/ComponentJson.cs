@@ -380,10 +380,10 @@ namespace MINELIX.Tragic.IO {
 		public CompoundComponent ConvertToCompound() {
 			CompoundComponent output = new();
 			foreach (ComponentJson leftComponent in Left) {
-				output.Left.Add(leftComponent.ConvertToComponent());
+				output.Left.Add(leftComponent.ConvertToComponent(ParentCard));
 			}
 			foreach (ComponentJson rightComponent in Right) {
-				output.Right.Add(rightComponent.ConvertToComponent());
+				output.Right.Add(rightComponent.ConvertToComponent(ParentCard));
 			}
 			
 			return output;
@@ -392,13 +392,13 @@ namespace MINELIX.Tragic.IO {
 		public EvenOdd ConvertToEvenOdd() {
 			EvenOdd output = new();
 			foreach (ComponentJson alwaysComponent in Always) {
-				output.Always.Add(alwaysComponent.ConvertToComponent());
+				output.Always.Add(alwaysComponent.ConvertToComponent(ParentCard));
 			}
 			foreach (ComponentJson evenComponent in Even) {
-				output.Even.Add(evenComponent.ConvertToComponent());
+				output.Even.Add(evenComponent.ConvertToComponent(ParentCard));
 			}
 			foreach (ComponentJson oddComponent in Odd) {
-				output.Odd.Add(oddComponent.ConvertToComponent());
+				output.Odd.Add(oddComponent.ConvertToComponent(ParentCard));
 			}
 
 			return output;
