@@ -99,6 +99,14 @@ namespace Tests
             Assert.Equal(6, data.MainPlayer.PhysicalDefense);
         }
 
+        // The even/odd panel and the character sheet look for an item's EvenOdd with a deep search.
+        [Fact]
+        public void AnItemsOwnEvenOddIsFoundByADeepSearch()
+        {
+            var item = new Item { Components = { new EvenOdd { Trigger = ComponentTrigger.StartOfTurn } } };
+            Assert.True(item.HasComponent<EvenOdd>(true));
+        }
+
         [Fact]
         public void AddMaxHitPointsRaisesMaximumAndCurrentHitPoints()
         {

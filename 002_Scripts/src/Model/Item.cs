@@ -234,7 +234,7 @@ namespace MINELIX.Tragic.Model
                 }
             }
 
-            return false;
+            return this.Components.Count(c => c is T) > 0;
         }
 
         public string GenerateEffectDescription()
