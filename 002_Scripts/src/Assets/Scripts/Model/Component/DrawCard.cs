@@ -128,13 +128,13 @@ namespace MINELIX.Tragic.Model.Component {
                 return result.CardsDrawn.OfType<PlayerCard>().Any(c => c.Classification == CardType.Effect);
             }
             else if (string.Equals(Condition, "AllEffects", StringComparison.OrdinalIgnoreCase)) {
-                return result.CardsDrawn.OfType<PlayerCard>().All(c => c.Classification == CardType.Effect);
+                return result.CardsDrawn.OfType<PlayerCard>().Any() && result.CardsDrawn.OfType<PlayerCard>().All(c => c.Classification == CardType.Effect);
             }
             else if (string.Equals(Condition, "Attack", StringComparison.OrdinalIgnoreCase)) {
                 return result.CardsDrawn.OfType<PlayerCard>().Any(c => c.Classification == CardType.Attack);
             }
             else if (string.Equals(Condition, "AllAttacks", StringComparison.OrdinalIgnoreCase)) {
-                return result.CardsDrawn.OfType<PlayerCard>().All(c => c.Classification == CardType.Attack);
+                return result.CardsDrawn.OfType<PlayerCard>().Any() && result.CardsDrawn.OfType<PlayerCard>().All(c => c.Classification == CardType.Attack);
             }
             else throw new Exception("Unknown DrawCard Condition: " + Condition);
         }
