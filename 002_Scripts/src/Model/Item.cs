@@ -270,7 +270,7 @@ namespace MINELIX.Tragic.Model
                 count++;
             }
 
-            if (count > 1)
+            if (count > 0)
             {
                 effectDesc.Append('.');
             }
