@@ -217,6 +217,10 @@ namespace MINELIX.Tragic.IO {
 		}
 
 		public MultiplyEffect ConvertToMultiplyEffect() {
+			if (!CharacterEffectID.IsValidID(EffectID)) {
+				throw new Exception($"Invalid EffectID '{EffectID}' provided for {(ParentCard == null ? string.Empty : ParentCard.ID)}");
+			}
+
 			MultiplyEffect output = new()
 			{
 				Effect = GameData.GetInstance().CharacterEffectPool[CharacterEffectID.Lookup(EffectID)],
