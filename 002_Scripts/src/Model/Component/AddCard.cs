@@ -112,7 +112,7 @@ namespace MINELIX.Tragic.Model.Component
                 else
                 {
                     result.AddNarrative(
-                        string.Format("Your hand was full, so you add {0} card{1} {2} to the Discard pile instead.", 
+                        string.Format("Your hand was full, so {0} card{1} {2} added to the Discard pile instead.", 
                             handFullCount, handFullCount == 1 ? string.Empty : "s", 
                             handFullCount == 1 ? "was" :"were"));
 
