@@ -234,7 +234,7 @@ namespace MINELIX.Tragic.Model
                 }
             }
 
-            return false;
+            return this.Components.Count(c => c is T) > 0;
         }
 
         public string GenerateEffectDescription()
@@ -270,7 +270,7 @@ namespace MINELIX.Tragic.Model
                 count++;
             }
 
-            if (count > 1)
+            if (count > 0)
             {
                 effectDesc.Append('.');
             }
