@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The tarot table (issue 2), driven through the scene the start builds and its input lines. Screen pixel
+    /// The tarot table, driven through the scene the start builds and its input lines. Screen pixel
     /// (960 + 1000 x, 540 + 1000 z) is over world point (x, z): TheFool lies at (510, 790), TheMagician (face down) at
     /// (710, 790), TheHighPriestess at (1110, 790), TheEmpress at (1410, 790), TheEmperor at (510, 270), TheTower under
     /// the "UIBlocker" menu at (1410, 270); positions PosTop (860, 640), PosLeft (660, 440), PosMiddle (1060, 440),

@@ -104,7 +104,7 @@ public class CardExplorer : MonoBehaviour
                     fader.Fade();
                 }
 
-                topCardName = ((CardName)(System.Enum.Parse(typeof(CardName), topCard.name))).GetDescription().ToString().ToUpper();
+                topCardName = ((CardName)(System.Enum.Parse(typeof(CardName), topCard.name))).GetDescription().ToUpper();
 
                 string descriptionString = cardDescriptions[(CardName) (System.Enum.Parse(typeof(CardName), topCard.name))][thisCardPosition];
                 string readDescriptionString = cardReadDescriptions[(CardName)(System.Enum.Parse(typeof(CardName), topCard.name))][thisCardPosition - 1];

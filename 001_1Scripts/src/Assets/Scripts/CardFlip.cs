@@ -110,12 +110,12 @@ public class CardFlip : MonoBehaviour
         Vector3 pos = gameObject.transform.position;
         foreach(GameObject go in positions)
         {
-            float sx = Vector3.Distance(pos, go.transform.position);
+            float distance = Vector3.Distance(pos, go.transform.position);
 
-            if(sx < closest)
+            if(distance < closest)
             {
                 target = go.transform;
-                closest = sx;
+                closest = distance;
             }
         }
 

@@ -76,9 +76,9 @@ public class Finger : MonoBehaviour
                 {
                     Transform target = cardGatherList[i].GetComponent<CardFlip>().GetClosestPosition(GameManager.Positions);
                     Debug.Log("target transform is: " + target);
-                    Vector3 vector = target.position;
-                    vector.y = vector.y + 0.08f - (i*0.002f);
-                    cardGatherList[i].GetComponent<CardFlip>().StartCoroutine(cardGatherList[i].GetComponent<CardFlip>().MoveToPosition(cardGatherList[i].gameObject.transform, vector, 0.6f));
+                    Vector3 targetPos = target.position;
+                    targetPos.y = targetPos.y + 0.08f - (i*0.002f);
+                    cardGatherList[i].GetComponent<CardFlip>().StartCoroutine(cardGatherList[i].GetComponent<CardFlip>().MoveToPosition(cardGatherList[i].gameObject.transform, targetPos, 0.6f));
                 }
                     cardGatherList[i].GetComponent<CardFlip>().IsLoose = true;
             }
