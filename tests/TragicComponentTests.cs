@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The card and item components of issue 3, as CombatManager plays their cards and TurnCompletion fires their items.
+    /// The card and item components, as CombatManager plays their cards and TurnCompletion fires their items.
     /// </summary>
     [Collection("World")]
     public class TragicComponentTests

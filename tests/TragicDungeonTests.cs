@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Tragic's dungeon (issue 6): paths, events, the prismatic pool, bosses and chapters to the end of the game, through
+    /// Tragic's dungeon: paths, events, the prismatic pool, bosses and chapters to the end of the game, through
     /// the scene the start builds and its input lines; the debug console (Ctrl+Shift) jumps to each place. The saves go
     /// to a temp folder.
     /// </summary>

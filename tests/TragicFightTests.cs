@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Tragic's fights (issue 5), played from the screen the start builds: the debug console (Ctrl+Shift) makes the
+    /// Tragic's fights, played from the screen the start builds: the debug console (Ctrl+Shift) makes the
     /// debug Mage (70 hit points, 3 physical and arcane defense from a Guard) and starts a chosen encounter in the
     /// first dungeon; cards are dragged from the hand onto the character panels. The saves go to a temp folder.
     /// </summary>

@@ -16,7 +16,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Tragic's rules (issue 3): the configuration, the dungeon map and a fight, on the shipped data.
+    /// Tragic's rules: the configuration, the dungeon map and a fight, on the shipped data.
     /// </summary>
     [Collection("World")]
     public class TragicModelTests
@@ -101,7 +101,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job1_ReadingTheConfigurationFillsEveryPool()
+        public void ReadingTheConfigurationFillsEveryPool()
         {
             var data = GameData.GetInstance();
             ReadConfiguration(data);
@@ -122,7 +122,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job1_ABadEntryIsRefusedWithTheCodesMessage()
+        public void ABadEntryIsRefusedWithTheCodesMessage()
         {
             NewGame();
             string Card(string component) =>
@@ -136,7 +136,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job2_TheEventMapFillsEveryLocationWithTriples()
+        public void TheEventMapFillsEveryLocationWithTriples()
         {
             var data = NewGame();
             var map = GameEventMap.GenerateEventMap(new System.Random(3));
@@ -157,7 +157,7 @@ namespace Tests
         // What the fights played through the screen (TragicFightTests) leave out: the piles are copies of the player's deck,
         // a play goes into the turn's history, and the end of the turn discards the hand and counts the turn.
         [Fact]
-        public void Job3_AFightDealsCopiesOfTheDeckRecordsPlaysAndCountsTurns()
+        public void AFightDealsCopiesOfTheDeckRecordsPlaysAndCountsTurns()
         {
             var (data, encounter, combat) = StartFight();
             Assert.Equal(10, encounter.DrawDeck.Count + encounter.Hand.Count);
@@ -177,7 +177,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job3_AFightIsLostWhenThePlayersHitPointsReachZero()
+        public void AFightIsLostWhenThePlayersHitPointsReachZero()
         {
             var (data, encounter, combat) = StartFight();
             var enemy = encounter.Enemies[0];
@@ -189,7 +189,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job4_EveryCardAndEnemyActionOfTheDataPlays()
+        public void EveryCardAndEnemyActionOfTheDataPlays()
         {
             var (data, encounter, combat) = StartFight();
             foreach (var template in data.PlayerCardPool.Values.Where(c => !c.HasComponent<Inert>()))

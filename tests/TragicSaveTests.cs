@@ -12,7 +12,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Tragic's saves, Continue, the restores after a defeat and the debug console (issue 7), through the scene the
+    /// Tragic's saves, Continue, the restores after a defeat and the debug console, through the scene the
     /// start builds and its input lines; the console is open (Ctrl+Shift). The saves go to a temp folder.
     /// </summary>
     [Collection("World")]

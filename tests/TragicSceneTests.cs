@@ -13,7 +13,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Tragic's new game (issue 4), from the title screen to the first fight, through the scene the start builds and
+    /// Tragic's new game, from the title screen to the first fight, through the scene the start builds and
     /// its input lines. The saves go to a temp folder.
     /// </summary>
     [Collection("World")]

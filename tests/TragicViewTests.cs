@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Tragic's view scripts (issues 4, 5, 11): a click on a dialog link, the deck display's card texts, through the scene the start builds.
+    /// Tragic's view scripts: a click on a dialog link, the deck display's card texts, through the scene the start builds.
     /// </summary>
     [Collection("World")]
     public class TragicViewTests : TragicScreen
