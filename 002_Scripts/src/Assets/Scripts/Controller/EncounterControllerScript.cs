@@ -353,10 +353,10 @@ namespace MINELIX.Tragic.Controller
             if (Encounter == null)
                 yield break;
 
-            string narrative2 = endTurn.EndTurnEnemyPreActionPhase(Encounter, events);
-            if (!string.IsNullOrEmpty(narrative2))
+            string enemyPreActionNarrative = endTurn.EndTurnEnemyPreActionPhase(Encounter, events);
+            if (!string.IsNullOrEmpty(enemyPreActionNarrative))
             {
-                gameController.dialogController.ShowDialog(narrative2, DialogSpeaker.SisterInGame, false);
+                gameController.dialogController.ShowDialog(enemyPreActionNarrative, DialogSpeaker.SisterInGame, false);
             }
 
             yield return StartCoroutine(RunDamageChecks(events));
@@ -419,7 +419,7 @@ namespace MINELIX.Tragic.Controller
                 yield break;
 
             EnemyActionResult postActionsResult = new EnemyActionResult(null);
-            string narrative3 = endTurn.EndTurnPostActionPhase(Encounter, postActionsResult, events);
+            string postActionNarrative = endTurn.EndTurnPostActionPhase(Encounter, postActionsResult, events);
 
             foreach (Enemy enemyToRemove in postActionsResult.EnemiesToRemove)
             {
@@ -436,9 +436,9 @@ namespace MINELIX.Tragic.Controller
             UpdateDataUI();
             UpdateCharactersUI();
 
-            if (!string.IsNullOrEmpty(narrative3))
+            if (!string.IsNullOrEmpty(postActionNarrative))
             {
-                gameController.dialogController.ShowDialog(narrative3, DialogSpeaker.SisterInGame, false);
+                gameController.dialogController.ShowDialog(postActionNarrative, DialogSpeaker.SisterInGame, false);
             }
 
             gameController.dialogController.ShowDialogForTriggeredEvents(events);
@@ -1309,29 +1309,29 @@ namespace MINELIX.Tragic.Controller
                 int cardEnergyCost = card.HasComponent<Explosive>() ? Encounter.CurrentEnergy : card.EnergyCost;
 
                 // Color indicators for a card that is special/different: 
-                System.String scaredColorCode = "white";
+                System.String costColorCode = "white";
                 // 1) Explosive cards which can pump more energy.
                 if (card.HasComponent<Explosive>())
                 {
-                    scaredColorCode = "#F7D099"; // White-yellow
+                    costColorCode = "#F7D099"; // White-yellow
 
                 } // 2) Inert cards, which cost zero energy to play but can never be played at all in this encounter.
                 else if (card.HasComponent<Inert>()) 
                 {
-                    scaredColorCode = "#999999"; // Gray
+                    costColorCode = "#999999"; // Gray
                 }
 
                 // 3) Cards that are more expensive to play than normal due to number of encounters, overloaded cards, etc.
                 if (card.EnergyCost > card.BaseEnergyCost) 
                 {
-                    scaredColorCode =  "red";
+                    costColorCode =  "red";
                 // 4) Cards that are cheaper to play than normal due to number of encounters, overloaded cards, etc.
                 } else if (card.EnergyCost < card.BaseEnergyCost) 
                 {
-                    scaredColorCode =  "#00ff00";
+                    costColorCode =  "#00ff00";
                 }
 
-                energyText.text = $"<color={scaredColorCode}>{(card.HasComponent<Inert>() ? "-" : cardEnergyCost.ToString())}</color>";
+                energyText.text = $"<color={costColorCode}>{(card.HasComponent<Inert>() ? "-" : cardEnergyCost.ToString())}</color>";
 
                 Transform infoPanel = topPanel.GetChild(1);
                 TextMeshProUGUI cardNameText = infoPanel.GetChild(0).GetComponent<TextMeshProUGUI>();
