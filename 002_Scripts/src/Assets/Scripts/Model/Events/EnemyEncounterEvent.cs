@@ -24,8 +24,7 @@ namespace MINELIX.Tragic.Model.Events
 
         public GameEventResult HandleDialogChoiceMade(string linkID, DialogEntry responseEntry)
         {
-            GameEventResult result = new GameEventResult(false, responseEntry);
-            return result;
+            return new GameEventResult(false, responseEntry);
         }
         #endregion
     }

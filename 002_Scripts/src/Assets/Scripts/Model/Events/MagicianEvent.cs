@@ -144,19 +144,19 @@ namespace MINELIX.Tragic.Model.Events
             return new GameEventResult(false, responseEntry);
         }
 
-        public GameEventResult HandleCardSelection(string linkID, List<PlayerCard> selecteedCards)
+        public GameEventResult HandleCardSelection(string linkID, List<PlayerCard> selectedCards)
         {
             GameData data = GameData.GetInstance();
             DialogControllerScript dialogController = GameControllerScript.GetInstance().dialogController;
 
-            this.ChosenCard = selecteedCards.Count > 0 ? selecteedCards[0] : null;
+            this.ChosenCard = selectedCards.Count > 0 ? selectedCards[0] : null;
             DialogEntry entry = new DialogEntry(dialogController.FindEntry(linkID));
 
             this.FormatResponse(entry);
 
             if (linkID.StartsWith("MagicPickCardTransformationIntro"))
             {
-                if (selecteedCards.Count == 0)
+                if (selectedCards.Count == 0)
                 {
                     throw new Exception("Should not be able to cancel card choice on intro trick");
                 }
@@ -167,7 +167,7 @@ namespace MINELIX.Tragic.Model.Events
             }
             else if (linkID.StartsWith("MagicPickCardTransformation"))
             {
-                if (selecteedCards.Count == 0)
+                if (selectedCards.Count == 0)
                 {
                     this.ChosenCard = null;
                     return new GameEventResult(false, null)
@@ -186,7 +186,7 @@ namespace MINELIX.Tragic.Model.Events
             }
             else if (linkID == "MagicPickCardDisappearance")
             {
-                if (selecteedCards.Count == 0)
+                if (selectedCards.Count == 0)
                 {
                     this.ChosenCard = null;
                     return new GameEventResult(false, null)
@@ -203,7 +203,7 @@ namespace MINELIX.Tragic.Model.Events
             }
             else if (linkID == "MagicPickCardConjuration")
             {
-                if (selecteedCards.Count == 0)
+                if (selectedCards.Count == 0)
                 {
                     this.ChosenCard = null;
                     return new GameEventResult(false, null)

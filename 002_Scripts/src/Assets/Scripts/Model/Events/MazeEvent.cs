@@ -299,12 +299,12 @@ namespace MINELIX.Tragic.Model.Events
             {
                 PlayerCharacter player = GameData.GetInstance().MainPlayer;
                 // Remove at most 8 hitpoints, never the last one
-                int hp = Math.Min(8, player.HitPoints - 1);
-                player.ReduceHitPoints(hp);
+                int hpLoss = Math.Min(8, player.HitPoints - 1);
+                player.ReduceHitPoints(hpLoss);
                 result.IsCharacterHealthUpdateRequired = true;
 
                 entry.Text = "\"You move along the dimly lit passageway a few feet. As you do, you feel your shin push against a trip wire that you trip and break. A set of circular blades emerge spinning from the wall then recess again.";
-                if (hp == 0)
+                if (hpLoss == 0)
                 {
                     entry.Text += " Acting on reflex, you roll out of the way of the blades and avoid any damage they might have caused.\"";
                 }
@@ -314,7 +314,7 @@ namespace MINELIX.Tragic.Model.Events
                 }
                 else
                 {
-                    entry.Text += String.Format(" You roll to one side, trying to avoid the blades, but you are unable to completely avoid them. The damage causes you to lose {0} hit points.\"", hp);
+                    entry.Text += String.Format(" You roll to one side, trying to avoid the blades, but you are unable to completely avoid them. The damage causes you to lose {0} hit points.\"", hpLoss);
                 }
 
                 AddLocationDescription(entry);
