@@ -141,13 +141,13 @@ namespace MINELIX.Tragic.Model
             if (!IsTemplate) throw new Exception("Tried to create an enemy instance from a non-template enemy");
 
             GameData gameData = GameData.GetInstance();
-            Enemy template = new Enemy();
-            this.CopyInto(template);
-            template.IsTemplate = false;
-            template.MaxHitPoints = gameData.GameRandom.Next(template.MaxHitPointsRangeLower, template.MaxHitPointsRangeUpper + 1);    // Upper bound is exclusive, so + 1
-            template.HitPoints = template.MaxHitPoints;
+            Enemy instance = new Enemy();
+            this.CopyInto(instance);
+            instance.IsTemplate = false;
+            instance.MaxHitPoints = gameData.GameRandom.Next(instance.MaxHitPointsRangeLower, instance.MaxHitPointsRangeUpper + 1);    // Upper bound is exclusive, so + 1
+            instance.HitPoints = instance.MaxHitPoints;
 
-            return template;
+            return instance;
         }
 
         public string GetGroupName()

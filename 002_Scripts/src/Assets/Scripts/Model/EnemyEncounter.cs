@@ -122,7 +122,6 @@ namespace MINELIX.Tragic.Model
 
             this.DrawDeck.CopyAll(instance.DrawDeck, true);
 
-            GameData gameData = GameData.GetInstance();
             foreach (var enemy in this.Enemies)
             {
                 instance.Enemies.Add(enemy.CreateFromTemplate());
@@ -204,9 +203,8 @@ namespace MINELIX.Tragic.Model
 
         public Enemy GetFealtySource()
         {
-            var enemy = this.Enemies
+            return this.Enemies
                             .SingleOrDefault(e => !e.Effects.ContainsKey(CharacterEffectID.Fealty));
-            return enemy;
         }
 
         public bool IsHandEven()

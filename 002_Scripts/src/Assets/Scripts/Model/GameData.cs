@@ -236,9 +236,9 @@ namespace MINELIX.Tragic.Model
         /// <param name="chapter">Chapter to clear uses.</param>
         public void ClearEncounterUses(GameChapter chapter)
         {
-            foreach (var d in this.EncounterGroups.Where(g => (g.Location.Chapter == chapter)))
+            foreach (var group in this.EncounterGroups.Where(g => (g.Location.Chapter == chapter)))
             {
-                foreach (var enemyEncounter in d.EnemyEncounters.Values)
+                foreach (var enemyEncounter in group.EnemyEncounters.Values)
                 {
                     enemyEncounter.IsUsed = false;
                     enemyEncounter.CurrentPhase = EnemyEncounterPhase.NotStarted;

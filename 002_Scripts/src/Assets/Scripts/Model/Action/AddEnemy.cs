@@ -129,8 +129,7 @@ namespace MINELIX.Tragic.Model.Action
                 // Do not exceed the maximum enemies for the encounter.
                 if (encounter.Enemies.Count + result.EnemiesToAdd.Count < encounter.MaxEnemies)
                 {
-                    var result2 = gameData.EnemyPool[EnemyID].CreateFromTemplate();
-                    result.EnemiesToAdd.Add(result2);
+                    result.EnemiesToAdd.Add(gameData.EnemyPool[EnemyID].CreateFromTemplate());
                 }
             }
 

@@ -161,33 +161,33 @@ namespace MINELIX.Tragic.Model.Action
 
       public void ApplyAction(EnemyEncounter encounter, Enemy enemy, EnemyActionResult result)
       {
-         var encounters = new List<Enemy>();
+         var targets = new List<Enemy>();
 
          if (Target == ApplyEffectTarget.Self)
          {
-            encounters.Add(enemy);
+            targets.Add(enemy);
          }
          else if(Target == ApplyEffectTarget.AllAllies)
          {
-            encounters = encounter.Enemies.ToList();
+            targets = encounter.Enemies.ToList();
          }
          else if (Target == ApplyEffectTarget.Ally && encounter.Enemies.Count == 1)
          {
-            encounters.Add(enemy);
+            targets.Add(enemy);
          }
          else if (Target == ApplyEffectTarget.Ally)
          {
             var possible = encounter.Enemies.Where(e => e != enemy).ToList();
-            encounters.Add(possible[GameData.GetInstance().GameRandom.Next(possible.Count)]);
+            targets.Add(possible[GameData.GetInstance().GameRandom.Next(possible.Count)]);
 
             if (enemy.Effects.ContainsKey(CharacterEffectID.Fealty))
             {
-               encounters.Clear();
-               encounters.Add(encounter.GetFealtySource());
+               targets.Clear();
+               targets.Add(encounter.GetFealtySource());
             }
          }
 
-         foreach (var target in encounters)
+         foreach (var target in targets)
          {
             var amount = Amount;
             if(target.Effects.ContainsKey(CharacterEffectID.ReduceDefenseGained))

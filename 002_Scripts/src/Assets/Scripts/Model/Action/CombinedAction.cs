@@ -255,14 +255,14 @@ namespace MINELIX.Tragic.Model.Action
 
       public ICharacterAction CreateFromTemplate()
       {
-         var newActions = new CombinedAction(this);
-         newActions.Actions.Clear();
+         var newAction = new CombinedAction(this);
+         newAction.Actions.Clear();
          foreach (var combatAction in this.Actions)
          {
-            newActions.Actions.Add(combatAction.CreateFromTemplate());
+            newAction.Actions.Add(combatAction.CreateFromTemplate());
          }
-         newActions.IsTemplate = false;
-         return newActions;
+         newAction.IsTemplate = false;
+         return newAction;
       }
 
       public ICharacterAction MakeCopy()

@@ -126,8 +126,7 @@ namespace MINELIX.Tragic.Model.Action
 		/// </summary>
 		/// <returns>New character action.</returns>
 		public ICharacterAction MakeCopy() {
-			Sleep copy = new Sleep(this);
-			return copy;
+			return new Sleep(this);
 		}
 	}
 } // MINELIX.Tragic.Model.Action
