@@ -91,16 +91,16 @@ namespace MINELIX.Tragic.Controller
             GameData gameData = GameData.GetInstance();
             List<PlayerCard> availableCardsDeck = gameData.GetAvailableCardsForPlayer().Where(c => (optionalType == null || c.Classification == optionalType) && (optionalRarity == null || c.Rarity == optionalRarity)).ToList();
 
-            Deck headerDeck = new Deck();
+            Deck choiceDeck = new Deck();
             for (int i = 0; i < DialogChoices; i++)
             {
                 int index = gameData.GameRandom.Next(availableCardsDeck.Count);
-                PlayerCard headerCard = availableCardsDeck[index];
-                headerDeck.AddTop(headerCard);
+                PlayerCard choiceCard = availableCardsDeck[index];
+                choiceDeck.AddTop(choiceCard);
                 availableCardsDeck.RemoveAt(index);
             }
 
-            yield return this.StartCoroutine(this.ShowDialog(headerDeck, "Choose a card to add to your deck", 0, 1));
+            yield return this.StartCoroutine(this.ShowDialog(choiceDeck, "Choose a card to add to your deck", 0, 1));
         }
 
         public IEnumerator ShowDialog(Deck deck, string title, int minSelections, int maxSelections)
@@ -218,8 +218,8 @@ namespace MINELIX.Tragic.Controller
                 typeText.text = className;
                 trackedPanel.GetChild(2).GetComponent<Image>().color = typeColor;
                                 
-                var typeColor2 = this.GetRarityColor(playerCard);
-                cardPanel.GetComponent<Image>().color = typeColor2;
+                var rarityColor = this.GetRarityColor(playerCard);
+                cardPanel.GetComponent<Image>().color = rarityColor;
 
                 //Setup Tooltip
                 TooltipElementScript tooltipScript = nameText.GetComponent<TooltipElementScript>();

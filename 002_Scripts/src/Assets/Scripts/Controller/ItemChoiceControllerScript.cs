@@ -25,7 +25,7 @@ namespace MINELIX.Tragic.Controller {
         public string DeclineSelectionText { get; set; }
         public bool IsShowing { get; private set; }
         public Item SelectedItem { get; set; }
-        public bool IsSeletionRequired { get; set; }
+        public bool IsSelectionRequired { get; set; }
         public List<Item> DisplayItems { get; set; }
         private Dictionary<Item, RectTransform> ItemPanelMap { get; set; }
 
@@ -74,7 +74,7 @@ namespace MINELIX.Tragic.Controller {
             IsShowing = true;
             DeclineSelectionText = declineText;
             DisplayItems = items;
-            IsSeletionRequired = isSelectionRequired;
+            IsSelectionRequired = isSelectionRequired;
             SelectedItem = null;
 
             VerticalLayoutGroup verticalGroup = maskPanel.GetComponent<VerticalLayoutGroup>();
@@ -181,7 +181,7 @@ namespace MINELIX.Tragic.Controller {
 
         public void UpdateButtonUI()
         {
-            closeButton.gameObject.SetActive(!IsSeletionRequired);            
+            closeButton.gameObject.SetActive(!IsSelectionRequired);            
             buttonText.text = DeclineSelectionText;
         }
 
