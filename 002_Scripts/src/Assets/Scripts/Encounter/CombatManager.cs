@@ -505,7 +505,7 @@ namespace MINELIX.Tragic.Encounter
                 var useable = group.Components.OfType<IUseableComponent>().Where(c => c.Trigger == ComponentTrigger.EnemyDeath);
                 foreach (IUseableComponent use in useable)
                 {
-                    TriggeredEvent evt = new TriggeredEvent(ComponentTrigger.EnemyDeath, enemy as Character);
+                    TriggeredEvent evt = new TriggeredEvent(ComponentTrigger.EnemyDeath, enemy);
                     Character target = enemy;
                     if (use.AppliesTo == TargetType.SingleOpponent)
                         target = Data.MainPlayer;

@@ -160,8 +160,7 @@ namespace MINELIX.Tragic.IO
 
         public static string CreateDialogSequenceJson(DialogSequence sequence)
         {
-            DialogSequenceJson seq = new DialogSequenceJson(sequence);
-            return JsonConvert.SerializeObject(seq);
+            return JsonConvert.SerializeObject(new DialogSequenceJson(sequence));
         }
     }
 
@@ -204,8 +203,7 @@ namespace MINELIX.Tragic.IO
 
                 // Subclasses
             foreach (DialogEntry e in source.Entries.Values) {
-                DialogEntryJson add = new DialogEntryJson(e);
-                Entries.Add(add);
+                Entries.Add(new DialogEntryJson(e));
             }
             
         }

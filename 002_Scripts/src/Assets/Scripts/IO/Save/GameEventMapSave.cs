@@ -136,11 +136,11 @@ namespace MINELIX.Tragic.IO.Save
 
         private GameLocation GetLocation(string source)
         {
-            var result = int.Parse(source);
+            var locationNumber = int.Parse(source);
             return new GameLocation
             {
-                Chapter = GetChapter(result / 10),
-                Section = GetSection(result % 10),
+                Chapter = GetChapter(locationNumber / 10),
+                Section = GetSection(locationNumber % 10),
                 SectionIndex = 0
             };
         }

@@ -52,8 +52,7 @@ namespace MINELIX.Tragic.Model.Effect
         public virtual CharacterEffect CreateFromTemplate()
         {
             if(!IsTemplate) throw new Exception("Tried to create a character effect instance from a non-template effect");
-            var instance = new CharacterEffect(this) { IsTemplate = false };
-            return instance;
+            return new CharacterEffect(this) { IsTemplate = false };
         }
 
     }
