@@ -66,41 +66,41 @@ namespace MINELIX.Tragic.Model.Component
             Trigger = other.Trigger;
             AppliesTo = other.AppliesTo;
             IsDamageTypeReversed = other.IsDamageTypeReversed;
-            foreach (IComponent item in other.Left)
+            foreach (IComponent component in other.Left)
             {
-                Left.Add(item.MakeCopy());
+                Left.Add(component.MakeCopy());
             }
 
-            foreach (IComponent item2 in other.Right)
+            foreach (IComponent component in other.Right)
             {
-                Right.Add(item2.MakeCopy());
+                Right.Add(component.MakeCopy());
             }
         }
 
         public void PlayCard(EnemyEncounter encounter, PlayerCard card, Character target, PlayCardResult result)
         {
-            foreach (ICardPlayable item in Left.OfType<ICardPlayable>())
+            foreach (ICardPlayable component in Left.OfType<ICardPlayable>())
             {
-                item.PlayCard(encounter, card, target, result);
+                component.PlayCard(encounter, card, target, result);
             }
 
-            foreach (ICardPlayable item2 in Right.OfType<ICardPlayable>())
+            foreach (ICardPlayable component in Right.OfType<ICardPlayable>())
             {
-                item2.PlayCard(encounter, card, target, result);
+                component.PlayCard(encounter, card, target, result);
             }
         }
 
         public GameEventResult Use(EnemyEncounter encounter, Character target)
         {
             GameEventResult gameEventResult = new GameEventResult();
-            foreach (IUseableComponent item in Left.OfType<IUseableComponent>())
+            foreach (IUseableComponent component in Left.OfType<IUseableComponent>())
             {
-                gameEventResult.MergeNarratives(item.Use(encounter, target));
+                gameEventResult.MergeNarratives(component.Use(encounter, target));
             }
 
-            foreach (IUseableComponent item2 in Right.OfType<IUseableComponent>())
+            foreach (IUseableComponent component in Right.OfType<IUseableComponent>())
             {
-                gameEventResult.MergeNarratives(item2.Use(encounter, target));
+                gameEventResult.MergeNarratives(component.Use(encounter, target));
             }
 
             return gameEventResult;
@@ -108,28 +108,28 @@ namespace MINELIX.Tragic.Model.Component
 
         public void AddLinkedEffects(List<CharacterEffectID> effectIDs)
         {
-            foreach (ILinkedEffectComponent item in Left.OfType<ILinkedEffectComponent>())
+            foreach (ILinkedEffectComponent component in Left.OfType<ILinkedEffectComponent>())
             {
-                item.AddLinkedEffects(effectIDs);
+                component.AddLinkedEffects(effectIDs);
             }
 
-            foreach (ILinkedEffectComponent item2 in Right.OfType<ILinkedEffectComponent>())
+            foreach (ILinkedEffectComponent component in Right.OfType<ILinkedEffectComponent>())
             {
-                item2.AddLinkedEffects(effectIDs);
+                component.AddLinkedEffects(effectIDs);
             }
         }
 
         public void ReverseDamageType()
         {
             IsDamageTypeReversed = !IsDamageTypeReversed;
-            foreach (IDamageTypeReversable item in Left.OfType<IDamageTypeReversable>())
+            foreach (IDamageTypeReversable component in Left.OfType<IDamageTypeReversable>())
             {
-                item.ReverseDamageType();
+                component.ReverseDamageType();
             }
 
-            foreach (IDamageTypeReversable item2 in Right.OfType<IDamageTypeReversable>())
+            foreach (IDamageTypeReversable component in Right.OfType<IDamageTypeReversable>())
             {
-                item2.ReverseDamageType();
+                component.ReverseDamageType();
             }
         }
 
@@ -152,17 +152,17 @@ namespace MINELIX.Tragic.Model.Component
 
             if (deepSearch)
             {
-                foreach (IComponentParent item in Left.OfType<IComponentParent>())
+                foreach (IComponentParent component in Left.OfType<IComponentParent>())
                 {
-                    if (item.HasComponent<T>(deepSearch))
+                    if (component.HasComponent<T>(deepSearch))
                     {
                         return true;
                     }
                 }
 
-                foreach (IComponentParent item2 in Right.OfType<IComponentParent>())
+                foreach (IComponentParent component in Right.OfType<IComponentParent>())
                 {
-                    if (item2.HasComponent<T>(deepSearch))
+                    if (component.HasComponent<T>(deepSearch))
                     {
                         return true;
                     }
@@ -174,19 +174,19 @@ namespace MINELIX.Tragic.Model.Component
 
         public List<IComponent> GetChildren()
         {
-            List<IComponent> list = new List<IComponent>();
-            list.AddRange(Left);
-            list.AddRange(Right);
-            return list;
+            List<IComponent> children = new List<IComponent>();
+            children.AddRange(Left);
+            children.AddRange(Right);
+            return children;
         }
 
         private T GetComponent<T>(bool isLeft) where T : IComponent
         {
-            foreach (IComponent item in (isLeft ? Left : Right))
+            foreach (IComponent component in (isLeft ? Left : Right))
             {
-                if (item is T)
+                if (component is T)
                 {
-                    return (T)item;
+                    return (T)component;
                 }
             }
 

@@ -63,9 +63,9 @@ namespace MINELIX.Tragic.Model.Component
             Trigger = other.Trigger;
             AppliesTo = other.AppliesTo;
             IsDamageTypeReversed = other.IsDamageTypeReversed;
-            foreach (IComponent item in other.ConditionalComponents)
+            foreach (IComponent component in other.ConditionalComponents)
             {
-                ConditionalComponents.Add(item.MakeCopy());
+                ConditionalComponents.Add(component.MakeCopy());
             }
         }
 
@@ -73,9 +73,9 @@ namespace MINELIX.Tragic.Model.Component
         {
             if (Evaluate(encounter, target))
             {
-                foreach (ICardPlayable item in ConditionalComponents.OfType<ICardPlayable>())
+                foreach (ICardPlayable component in ConditionalComponents.OfType<ICardPlayable>())
                 {
-                    item.PlayCard(encounter, card, target, result);
+                    component.PlayCard(encounter, card, target, result);
                 }
             }
         }
@@ -85,9 +85,9 @@ namespace MINELIX.Tragic.Model.Component
             GameEventResult gameEventResult = new GameEventResult();
             if (Evaluate(encounter, target))
             {
-                foreach (IUseableComponent item in ConditionalComponents.OfType<IUseableComponent>())
+                foreach (IUseableComponent component in ConditionalComponents.OfType<IUseableComponent>())
                 {
-                    gameEventResult.MergeNarratives(item.Use(encounter, target));
+                    gameEventResult.MergeNarratives(component.Use(encounter, target));
                 }
             }
 
@@ -127,41 +127,41 @@ namespace MINELIX.Tragic.Model.Component
                 throw new Exception("Unable to parse condition: " + Condition);
             }
 
-            int num = EvaluateParameter(encounter, targetCharacter, tokens[1]);
-            int num2 = ((tokens.Length > 2) ? EvaluateParameter(encounter, targetCharacter, tokens[2]) : 0);
+            int left = EvaluateParameter(encounter, targetCharacter, tokens[1]);
+            int right = ((tokens.Length > 2) ? EvaluateParameter(encounter, targetCharacter, tokens[2]) : 0);
             if (tokens[0] == "=")
             {
-                return num == num2;
+                return left == right;
             }
 
             if (tokens[0] == "<")
             {
-                return num < num2;
+                return left < right;
             }
 
             if (tokens[0] == ">")
             {
-                return num > num2;
+                return left > right;
             }
 
             if (tokens[0] == "<=")
             {
-                return num <= num2;
+                return left <= right;
             }
 
             if (tokens[0] == ">=")
             {
-                return num >= num2;
+                return left >= right;
             }
 
             if (string.Equals(tokens[0], "even", StringComparison.InvariantCultureIgnoreCase))
             {
-                return num % 2 == 0;
+                return left % 2 == 0;
             }
 
             if (string.Equals(tokens[0], "odd", StringComparison.InvariantCultureIgnoreCase))
             {
-                return num % 2 == 1;
+                return left % 2 == 1;
             }
 
             throw new Exception("Unknown conditional operator: " + tokens[0]);
@@ -169,18 +169,18 @@ namespace MINELIX.Tragic.Model.Component
 
         public void AddLinkedEffects(List<CharacterEffectID> effectIDs)
         {
-            foreach (ILinkedEffectComponent item in ConditionalComponents.OfType<ILinkedEffectComponent>())
+            foreach (ILinkedEffectComponent component in ConditionalComponents.OfType<ILinkedEffectComponent>())
             {
-                item.AddLinkedEffects(effectIDs);
+                component.AddLinkedEffects(effectIDs);
             }
         }
 
         public void ReverseDamageType()
         {
             IsDamageTypeReversed = !IsDamageTypeReversed;
-            foreach (IDamageTypeReversable item in ConditionalComponents.OfType<IDamageTypeReversable>())
+            foreach (IDamageTypeReversable component in ConditionalComponents.OfType<IDamageTypeReversable>())
             {
-                item.ReverseDamageType();
+                component.ReverseDamageType();
             }
         }
 
@@ -198,9 +198,9 @@ namespace MINELIX.Tragic.Model.Component
 
             if (deepSearch)
             {
-                foreach (IComponentParent item in ConditionalComponents.OfType<IComponentParent>())
+                foreach (IComponentParent component in ConditionalComponents.OfType<IComponentParent>())
                 {
-                    if (item.HasComponent<T>(deepSearch))
+                    if (component.HasComponent<T>(deepSearch))
                     {
                         return true;
                     }
@@ -321,9 +321,9 @@ namespace MINELIX.Tragic.Model.Component
             if (string.Equals(param, "HitPoint%", StringComparison.InvariantCultureIgnoreCase))
             {
                 PlayerCharacter mainPlayer = GameData.GetInstance().MainPlayer;
-                double num = mainPlayer.HitPoints;
-                double num2 = mainPlayer.MaxHitPoints;
-                return (int)Math.Round(num / num2 * 100.0);
+                double hitPoints = mainPlayer.HitPoints;
+                double maxHitPoints = mainPlayer.MaxHitPoints;
+                return (int)Math.Round(hitPoints / maxHitPoints * 100.0);
             }
 
             if (int.TryParse(param, out var result))
@@ -336,13 +336,13 @@ namespace MINELIX.Tragic.Model.Component
 
         private bool EvaluateIncomingAttacks(DamageType damageType)
         {
-            GameData instance = GameData.GetInstance();
-            if (instance.CurrentEnemyEncounter == null)
+            GameData gameData = GameData.GetInstance();
+            if (gameData.CurrentEnemyEncounter == null)
             {
                 return false;
             }
 
-            foreach (Enemy enemy in instance.CurrentEnemyEncounter.Enemies)
+            foreach (Enemy enemy in gameData.CurrentEnemyEncounter.Enemies)
             {
                 if (EvaluateIncomingAttacks(enemy, damageType))
                 {
@@ -390,16 +390,16 @@ namespace MINELIX.Tragic.Model.Component
 
         private int CountCardsOfType(Deck deck, CardType cardType)
         {
-            int num = 0;
+            int count = 0;
             foreach (Card card in deck.Cards)
             {
                 if (card is PlayerCard playerCard && playerCard.Classification == cardType)
                 {
-                    num++;
+                    count++;
                 }
             }
 
-            return num;
+            return count;
         }
     }
 }

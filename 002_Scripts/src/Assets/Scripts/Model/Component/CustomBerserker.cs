@@ -115,38 +115,38 @@ namespace MINELIX.Tragic.Model.Component
         private void PlayBurnNonAttackCards(CustomComponent custom, EnemyEncounter encounter, PlayCardResult result, TriggeredEventCollection events)
         {
             CombatManager combatManager = new CombatManager(GameData.GetInstance());
-            List<PlayerCard> list = encounter.Hand.Cards.OfType<PlayerCard>().Where((PlayerCard c) => c.Classification != CardType.Attack)
+            List<PlayerCard> nonAttackCards = encounter.Hand.Cards.OfType<PlayerCard>().Where((PlayerCard c) => c.Classification != CardType.Attack)
                 .ToList();
-            foreach (PlayerCard item in list)
+            foreach (PlayerCard nonAttackCard in nonAttackCards)
             {
-                combatManager.BurnCard(encounter, item, events);
+                combatManager.BurnCard(encounter, nonAttackCard, events);
             }
 
             if (custom.Amount > 1)
             {
-                GameData instance = GameData.GetInstance();
-                int num = custom.Amount * list.Count;
-                instance.MainPlayer.AddDefense(num, DamageType.Arcane);
-                if (list.Count == 0)
+                GameData gameData = GameData.GetInstance();
+                int defenseAmount = custom.Amount * nonAttackCards.Count;
+                gameData.MainPlayer.AddDefense(defenseAmount, DamageType.Arcane);
+                if (nonAttackCards.Count == 0)
                 {
                     result.AddNarrative("You burn 0 cards and gain no additional defense.");
                 }
-                else if (list.Count == 1)
+                else if (nonAttackCards.Count == 1)
                 {
-                    result.AddNarrative($"You burn 1 card and gain {num} arcane defense.");
+                    result.AddNarrative($"You burn 1 card and gain {defenseAmount} arcane defense.");
                 }
                 else
                 {
-                    result.AddNarrative($"You burn {list.Count} cards and gain {num} arcane defense.");
+                    result.AddNarrative($"You burn {nonAttackCards.Count} cards and gain {defenseAmount} arcane defense.");
                 }
             }
-            else if (list.Count == 1)
+            else if (nonAttackCards.Count == 1)
             {
-                result.AddNarrative($"You burn your {list[0].Name} card.");
+                result.AddNarrative($"You burn your {nonAttackCards[0].Name} card.");
             }
-            else if (list.Count > 1)
+            else if (nonAttackCards.Count > 1)
             {
-                result.AddNarrative($"You burn {list.Count} attack cards.");
+                result.AddNarrative($"You burn {nonAttackCards.Count} attack cards.");
             }
         }
 
@@ -160,13 +160,13 @@ namespace MINELIX.Tragic.Model.Component
 
             if (encounter.Hand.Count == 1)
             {
-                GameData instance = GameData.GetInstance();
+                GameData gameData = GameData.GetInstance();
                 PlayerCard playerCard = encounter.Hand.Cards[0] as PlayerCard;
                 encounter.Hand.Remove(playerCard);
-                new CombatManager(instance).BurnCard(encounter, playerCard, result.TriggeredEvents);
-                int num = ((custom.Amount == 2) ? playerCard.EnergyCost : 1);
-                encounter.CurrentEnergy += num;
-                result.AddNarrative($"You burn your {playerCard.Name} card and gain {num} Energy.");
+                new CombatManager(gameData).BurnCard(encounter, playerCard, result.TriggeredEvents);
+                int energyGained = ((custom.Amount == 2) ? playerCard.EnergyCost : 1);
+                encounter.CurrentEnergy += energyGained;
+                result.AddNarrative($"You burn your {playerCard.Name} card and gain {energyGained} Energy.");
                 return;
             }
 
@@ -179,13 +179,13 @@ namespace MINELIX.Tragic.Model.Component
 
         private void CardChoiceBurnForEnergy(CustomComponent custom, EnemyEncounter encounter, PlayerCard sourceCard, PlayCardResult result, List<PlayerCard> chosenCards)
         {
-            GameData instance = GameData.GetInstance();
+            GameData gameData = GameData.GetInstance();
             PlayerCard playerCard = chosenCards[0];
             encounter.Hand.Remove(playerCard);
-            new CombatManager(instance).BurnCard(encounter, playerCard, result.TriggeredEvents);
-            int num = ((custom.Amount == 2) ? playerCard.EnergyCost : 1);
-            encounter.CurrentEnergy += num;
-            result.AddNarrative($"You burn your {playerCard.Name} card and gain {num} Energy.");
+            new CombatManager(gameData).BurnCard(encounter, playerCard, result.TriggeredEvents);
+            int energyGained = ((custom.Amount == 2) ? playerCard.EnergyCost : 1);
+            encounter.CurrentEnergy += energyGained;
+            result.AddNarrative($"You burn your {playerCard.Name} card and gain {energyGained} Energy.");
         }
 
         private void PlayBurnToDraw(CustomComponent custom, EnemyEncounter encounter, PlayerCard card, PlayCardResult result)
@@ -198,10 +198,10 @@ namespace MINELIX.Tragic.Model.Component
 
             if (encounter.Hand.Count == 1)
             {
-                GameData instance = GameData.GetInstance();
+                GameData gameData = GameData.GetInstance();
                 PlayerCard playerCard = encounter.Hand.Cards[0] as PlayerCard;
                 encounter.Hand.Remove(playerCard);
-                CombatManager combatManager = new CombatManager(instance);
+                CombatManager combatManager = new CombatManager(gameData);
                 combatManager.BurnCard(encounter, playerCard, result.TriggeredEvents);
                 for (int i = 0; i < custom.Amount; i++)
                 {
@@ -221,9 +221,9 @@ namespace MINELIX.Tragic.Model.Component
 
         private void CardChoiceBurnToDraw(CustomComponent custom, EnemyEncounter encounter, PlayerCard sourceCard, PlayCardResult result, PlayerCard burnCard)
         {
-            GameData instance = GameData.GetInstance();
+            GameData gameData = GameData.GetInstance();
             encounter.Hand.Remove(burnCard);
-            CombatManager combatManager = new CombatManager(instance);
+            CombatManager combatManager = new CombatManager(gameData);
             combatManager.BurnCard(encounter, burnCard, result.TriggeredEvents);
             for (int i = 0; i < custom.Amount; i++)
             {
@@ -267,11 +267,11 @@ namespace MINELIX.Tragic.Model.Component
 
         private void PlayIncreaseMaxHitPoints(CustomComponent custom, PlayerCard card, PlayCardResult result)
         {
-            GameData instance = GameData.GetInstance();
-            PlayerCharacter mainPlayer = instance.MainPlayer;
+            GameData gameData = GameData.GetInstance();
+            PlayerCharacter mainPlayer = gameData.MainPlayer;
             mainPlayer.IncreaseMaxHitPoints(custom.Amount);
             mainPlayer.IncreaseHitPoints(custom.Amount);
-            PlayerCard playerCard = instance.MainPlayer.PlayerDeck.Cards.OfType<PlayerCard>().First((PlayerCard c) => c.ID == card.ID && c.GetComponent<CustomComponent>().Amount == card.GetComponent<CustomComponent>().Amount);
+            PlayerCard playerCard = gameData.MainPlayer.PlayerDeck.Cards.OfType<PlayerCard>().First((PlayerCard c) => c.ID == card.ID && c.GetComponent<CustomComponent>().Amount == card.GetComponent<CustomComponent>().Amount);
             playerCard.GetComponent<CustomComponent>().Amount++;
             playerCard.StatModificationCount++;
             result.AddNarrative($"Your Max HP increases by {custom.Amount} and the card HP increase amount permanently increases to {custom.Amount + 1}.");
@@ -306,18 +306,18 @@ namespace MINELIX.Tragic.Model.Component
 
         private void PlaySwapBurnDraw(EnemyEncounter encounter, PlayCardResult result)
         {
-            List<PlayerCard> list = encounter.DestroyedCards.Cards.OfType<PlayerCard>().ToList();
-            List<PlayerCard> list2 = encounter.DrawDeck.Cards.OfType<PlayerCard>().ToList();
+            List<PlayerCard> burnCards = encounter.DestroyedCards.Cards.OfType<PlayerCard>().ToList();
+            List<PlayerCard> drawCards = encounter.DrawDeck.Cards.OfType<PlayerCard>().ToList();
             encounter.DestroyedCards.Cards.Clear();
             encounter.DrawDeck.Cards.Clear();
-            foreach (PlayerCard item in list2)
+            foreach (PlayerCard card in drawCards)
             {
-                encounter.DestroyedCards.AddTop(item);
+                encounter.DestroyedCards.AddTop(card);
             }
 
-            foreach (PlayerCard item2 in list)
+            foreach (PlayerCard card in burnCards)
             {
-                encounter.DrawDeck.AddShuffled(item2);
+                encounter.DrawDeck.AddShuffled(card);
             }
 
             result.AddNarrative("You swap the cards in your burn pile and draw pile.");

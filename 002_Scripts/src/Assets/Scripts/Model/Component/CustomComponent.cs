@@ -34,8 +34,8 @@ namespace MINELIX.Tragic.Model.Component
 			Trigger = other.Trigger;
 			AppliesTo = other.AppliesTo;
 
-			foreach(var effct in other.LinkedEffects)
-				LinkedEffects.Add(effct);
+			foreach(var effect in other.LinkedEffects)
+				LinkedEffects.Add(effect);
 		}
 
 		#endregion
@@ -407,13 +407,13 @@ namespace MINELIX.Tragic.Model.Component
 		}
 
 		private void CardChoiceBurnToHand(EnemyEncounter encounter,
-											PlayerCard sourceCard, PlayCardResult result, PlayerCard drawCard)
+											PlayerCard sourceCard, PlayCardResult result, PlayerCard restoreCard)
 		{
 			GameData data = GameData.GetInstance();
 
-			encounter.DestroyedCards.Remove(drawCard);
-			encounter.Hand.AddTop(drawCard);
-			result.AddNarrative(string.Format("You restore a {0} card from your Burn pile and place it in your Hand.", drawCard.Name));
+			encounter.DestroyedCards.Remove(restoreCard);
+			encounter.Hand.AddTop(restoreCard);
+			result.AddNarrative(string.Format("You restore a {0} card from your Burn pile and place it in your Hand.", restoreCard.Name));
 		}
 
 		/*
@@ -469,9 +469,9 @@ namespace MINELIX.Tragic.Model.Component
 		{
 			int count = 0;
 
-			foreach(var hndCard in encounter.Hand.Cards.OfType<PlayerCard>().Where(c => c != card && c.EnergyCost > 0)) {
-				hndCard.EnergyCostDelta = -1*hndCard.BaseEnergyCost + 1;
-				hndCard.IsEnergyDeltaCurrentTurnOnly = true;
+			foreach(var handCard in encounter.Hand.Cards.OfType<PlayerCard>().Where(c => c != card && c.EnergyCost > 0)) {
+				handCard.EnergyCostDelta = -1*handCard.BaseEnergyCost + 1;
+				handCard.IsEnergyDeltaCurrentTurnOnly = true;
 				++count;
 			}
 			if(encounter.Hand.Count == 1 && count == 0)
@@ -512,11 +512,11 @@ namespace MINELIX.Tragic.Model.Component
 			} else if(goodCards.Count == 1) {
 				GameData data = GameData.GetInstance();
 				CombatManager manager = new CombatManager(data);
-				PlayerCard discardCard = goodCards[0];
+				PlayerCard cardToDestroy = goodCards[0];
 
-				encounter.Hand.Remove(discardCard);
-				data.MainPlayer.RemoveFromDeck(discardCard);
-				result.AddNarrative(string.Format("Using {0}, you permanently remove from your Deck the only available card in your Hand, a {1}.", card.Name, discardCard.Name));
+				encounter.Hand.Remove(cardToDestroy);
+				data.MainPlayer.RemoveFromDeck(cardToDestroy);
+				result.AddNarrative(string.Format("Using {0}, you permanently remove from your Deck the only available card in your Hand, a {1}.", card.Name, cardToDestroy.Name));
 			} else {
 				result.IsCardSelectionRequested = true;
 				result.MinimumCardsToChoose = 1;

@@ -186,9 +186,9 @@ namespace MINELIX.Tragic.Model.Component
         /// <returns>An instance of <see cref="Events.GameEventResult"/> containing the details of the result of this.</returns>
         public Events.GameEventResult Use(EnemyEncounter encounter, Character target)
         {
-            var protoCard = new PlayCardResult(encounter, null, target);
-            this.PlayCard(encounter, null, target, protoCard);
-            return new Events.GameEventResult(protoCard);
+            var result = new PlayCardResult(encounter, null, target);
+            this.PlayCard(encounter, null, target, result);
+            return new Events.GameEventResult(result);
         }
 
         /// <inheritdoc />

@@ -155,8 +155,8 @@ namespace MINELIX.Tragic.Model.Component
             result.AttackResult.DamageMap.Clear();
             result.DamageTrackers.Clear();
 
-            AttackResultDamage mirrorDamageCount = new AttackResultDamage(GameData.GetInstance().MainPlayer);
             AttackResultDamage reflectDamageCount = new AttackResultDamage(GameData.GetInstance().MainPlayer);
+            AttackResultDamage mirrorDamageCount = new AttackResultDamage(GameData.GetInstance().MainPlayer);
             this.ParentCard = card;
 
             if (this.AppliesTo == TargetType.AllOpponents)
@@ -170,12 +170,12 @@ namespace MINELIX.Tragic.Model.Component
 
                     if (enemy.Effects.ContainsKey(MINELIX.Tragic.Model.Effect.CharacterEffectID.Mirror))
                     {
-                        MirrorDamage(this.AttackUtils, damageTracker, reflectDamageCount, result.TriggeredEvents);
+                        MirrorDamage(this.AttackUtils, damageTracker, mirrorDamageCount, result.TriggeredEvents);
                     }
 
                     if (enemy.Effects.ContainsKey(MINELIX.Tragic.Model.Effect.CharacterEffectID.Reflection))
                     {
-                        ReflectDamage(this.AttackUtils, damageTracker, mirrorDamageCount, enemy.Effects[MINELIX.Tragic.Model.Effect.CharacterEffectID.Reflection], result.TriggeredEvents);
+                        ReflectDamage(this.AttackUtils, damageTracker, reflectDamageCount, enemy.Effects[MINELIX.Tragic.Model.Effect.CharacterEffectID.Reflection], result.TriggeredEvents);
                     }
                 }
             }
@@ -196,12 +196,12 @@ namespace MINELIX.Tragic.Model.Component
 
                 if (selectedTarget.Effects.ContainsKey(MINELIX.Tragic.Model.Effect.CharacterEffectID.Mirror))
                 {
-                    MirrorDamage(this.AttackUtils, damageTracker, reflectDamageCount, result.TriggeredEvents);
+                    MirrorDamage(this.AttackUtils, damageTracker, mirrorDamageCount, result.TriggeredEvents);
                 }
 
                 if (selectedTarget.Effects.ContainsKey(MINELIX.Tragic.Model.Effect.CharacterEffectID.Reflection))
                 {
-                    ReflectDamage(this.AttackUtils, damageTracker, mirrorDamageCount, selectedTarget.Effects[MINELIX.Tragic.Model.Effect.CharacterEffectID.Reflection], result.TriggeredEvents);
+                    ReflectDamage(this.AttackUtils, damageTracker, reflectDamageCount, selectedTarget.Effects[MINELIX.Tragic.Model.Effect.CharacterEffectID.Reflection], result.TriggeredEvents);
                 }
             }
             else if(this.AppliesTo == TargetType.Self)
@@ -267,35 +267,35 @@ namespace MINELIX.Tragic.Model.Component
                 result.AddNarrative(narrative);
             }
 
-            if(mirrorDamageCount.TotalDamage > 0)
-            {
-                if(mirrorDamageCount.TotalPhysicalDamage > 0 && mirrorDamageCount.TotalArcaneDamage > 0)
-                {
-                    result.AddNarrative($"{mirrorDamageCount.TotalPhysicalDamage} physical damage and {mirrorDamageCount.TotalArcaneDamage} arcane damage was reflected back at you during your attack.");
-                }
-                else if(mirrorDamageCount.TotalPhysicalDamage > 0)
-                {
-                    result.AddNarrative($"{mirrorDamageCount.TotalPhysicalDamage} physical damage was reflected back at you during your attack.");
-                }
-                else
-                {
-                    result.AddNarrative($"{mirrorDamageCount.TotalArcaneDamage} arcane damage was reflected back at you during your attack.");
-                }
-            }
-
             if(reflectDamageCount.TotalDamage > 0)
             {
                 if(reflectDamageCount.TotalPhysicalDamage > 0 && reflectDamageCount.TotalArcaneDamage > 0)
                 {
-                    result.AddNarrative($"{reflectDamageCount.TotalPhysicalDamage} physical damage and {reflectDamageCount.TotalArcaneDamage} arcane damage was mirrored back at you during your attack.");
+                    result.AddNarrative($"{reflectDamageCount.TotalPhysicalDamage} physical damage and {reflectDamageCount.TotalArcaneDamage} arcane damage was reflected back at you during your attack.");
                 }
-                else if (reflectDamageCount.TotalPhysicalDamage > 0)
+                else if(reflectDamageCount.TotalPhysicalDamage > 0)
                 {
-                    result.AddNarrative($"{reflectDamageCount.TotalPhysicalDamage} physical damage was mirrored back at you during your attack.");
+                    result.AddNarrative($"{reflectDamageCount.TotalPhysicalDamage} physical damage was reflected back at you during your attack.");
                 }
                 else
                 {
-                    result.AddNarrative($"{reflectDamageCount.TotalArcaneDamage} arcane damage was mirrored back at you during your attack.");
+                    result.AddNarrative($"{reflectDamageCount.TotalArcaneDamage} arcane damage was reflected back at you during your attack.");
+                }
+            }
+
+            if(mirrorDamageCount.TotalDamage > 0)
+            {
+                if(mirrorDamageCount.TotalPhysicalDamage > 0 && mirrorDamageCount.TotalArcaneDamage > 0)
+                {
+                    result.AddNarrative($"{mirrorDamageCount.TotalPhysicalDamage} physical damage and {mirrorDamageCount.TotalArcaneDamage} arcane damage was mirrored back at you during your attack.");
+                }
+                else if (mirrorDamageCount.TotalPhysicalDamage > 0)
+                {
+                    result.AddNarrative($"{mirrorDamageCount.TotalPhysicalDamage} physical damage was mirrored back at you during your attack.");
+                }
+                else
+                {
+                    result.AddNarrative($"{mirrorDamageCount.TotalArcaneDamage} arcane damage was mirrored back at you during your attack.");
                 }
             }
         }
@@ -308,9 +308,9 @@ namespace MINELIX.Tragic.Model.Component
         /// <returns>An instance of <see cref="Events.GameEventResult"/> containing the details of the result of this.</returns>
         public Events.GameEventResult Use(EnemyEncounter encounter, Character target)
         {
-            var protoCard = new PlayCardResult(encounter, null, target);
-            this.PlayCard(encounter, null, target, protoCard);
-            return new Events.GameEventResult(protoCard);
+            var result = new PlayCardResult(encounter, null, target);
+            this.PlayCard(encounter, null, target, result);
+            return new Events.GameEventResult(result);
         }
 
         /// <summary>
